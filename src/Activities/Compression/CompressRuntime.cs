@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using BelveNex.Plugins.File.Binders.Compression;
+using BelveNex.Plugins.File.Constructs;
+using BelveNex.Plugins.File.Core;
+using BelveNex.Plugins.File.Activities.Compression;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Utilities.v10.Filter;
+using BelveNex.Resources.Plugins.File;
+
+namespace BelveNex.Plugins.File.Runtime.Activities.Compression
+{
+    [ActivityRuntime(Executes = typeof(CompressActivity))]
+    public class CompressRuntime : ActivityRuntime
+    {
+        protected override void ExecuteStep(ExecuteArgs args)
+        {
+            var client = new CompClient();
+            var rtBinder = args.Binder as CompressBinder;
+            var config = new TypeConfig(rtBinder.Type) {source = rtBinder.RSource, archivefile = rtBinder.RArchiveFile};
+
+            //If file format type not given in params then set archive file as its default type.
+            var extension = Path.GetExtension(config.archivefile);
+            // An archive name with no extension gets the default extension of the chosen format,
+            // so "backup" becomes "backup.zip" when the format's extension is zip.
+            if (string.IsNullOrEmpty(extension))
+            {
+                var zipconfig = new FormatInfo();
+                var formatType = zipconfig.dic[rtBinder.Type]; //Gets the format of assigned Type.
+                config.archivefile = Path.ChangeExtension(config.archivefile, formatType.formatAttrib);
+            }
+            //For compression level of default and maximum
+            if (rtBinder.Compressionlvl == config.minlvl.ToString()) rtBinder.Compressionlvl = config.actualmin.ToString();
+            // The min and max levels shown to the user are mapped to the actual levels the
+            // compressor uses before the value is parsed.
+            if (rtBinder.Compressionlvl == config.maxlvl.ToString()) rtBinder.Compressionlvl = config.actualmax.ToString();
+
+            // A level that is not a number leaves the parsed value at zero.
+            int.TryParse(rtBinder.Compressionlvl, out int _compressionlvl);
+            config.complvl = _compressionlvl;
+
+            if (rtBinder.bpassword)
+            {
+                config.password = rtBinder.Password;
+            }
+            else
+            {
+                // Cleared explicitly so no password is applied when the password option is off,
+                // even if one was typed.
+                config.password = null;
+            }
+            //Get result
+            var result = GetFileList(config.source, rtBinder);
+            config.fileList = result;
+            config.bappend = rtBinder.Append;
+            config.brecsubdir = rtBinder.IncludeSubFolders;
+            config.boverwrite = rtBinder.OverwriteIfExist;
+            config.bfolderstruct = rtBinder.PreserveFolderStructure;
+            config.mask = rtBinder.ExcludeMask;
+            config.bnewer = rtBinder.HasIfNewerThan;
+            config.bArchiveAttributeOff = rtBinder.ResetArchiveFlag;
+
+            if (rtBinder.PreserveFolderStructure)
+            {
+                // The raw source is split on '|' and every part of the folder before the last
+                // backslash is kept, so "C:\data\in\*|x" gives a relative root of "C:\data\in\".
+                var parts = rtBinder.Source.Split('|');
+                //Take absolute input path until "*|" part.
+                var dirs = parts[0].Split('\\');
+                for (int i = 0; i < dirs.GetUpperBound(0); i++)
+                {
+                    config.relativePath += dirs[i] + "\\";
+                }
+            }
+
+            //logging message
+            Log(R.CompStart);
+            Progress = 30;
+
+            // Runs the compression through ThreadExecution with this runtime passed along, so
+            // progress and aborts can reach the compressor.
+            ThreadExecution.Execute(() => client.compress(config, this), this);
+            Progress = 90;
+            Log(R.CompEnd);
+        }
+
+        protected List<string> GetFileList(string inputPath, CompressBinder fileOptionsClass)
+        {
+            var result = new List<string>();
+            try
+            {
+                FilterConstruct filter = new FilterConstruct();
+                filter.Source = inputPath;
+                filter.SubFolder = fileOptionsClass.IncludeSubFolders;
+                filter.ExcludeMask = fileOptionsClass.ExcludeMask;
+
+                filter.RegularExpression = fileOptionsClass.ExcludeRegularExpression;
+                filter.IsOlder = fileOptionsClass.HasIfOlderThan;
+                if (filter.IsOlder)
+                {
+                    filter.OlderDateTime = Convert.ToDateTime(fileOptionsClass.IfOlderThan.DateTimeExpression);
+                }
+
+                filter.IsNewer = fileOptionsClass.HasIfNewerThan;
+                if (filter.IsNewer)
+                {
+                    filter.NewerDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
+                }
+                if (!string.IsNullOrEmpty(fileOptionsClass.AttributesBinder.AttributeFilter))
+                {
+                    filter.Readonly = (int)fileOptionsClass.AttributesBinder.ReadOnly;
+                    filter.Archive = (int)fileOptionsClass.AttributesBinder.Archive;
+                    filter.System = (int)fileOptionsClass.AttributesBinder.System;
+                    filter.Hidden = (int)fileOptionsClass.AttributesBinder.Hidden;
+                    filter.Compressed = (int)fileOptionsClass.AttributesBinder.Compression;
+                    filter.Encrypted = (int)fileOptionsClass.AttributesBinder.Encryption;
+                }
+                FileFilter fileFilter = new FileFilter { StopExecution = false };
+                result = fileFilter.GetFileList(filter);
+            }
+            catch
+            {
+                // Rethrows unchanged; a bad date expression from Convert.ToDateTime surfaces to
+                // the caller as it is.
+                throw;
+            }
+            return result;
+        }
+    }
+}
