@@ -59,4 +59,14 @@ namespace Shell32
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetDetailsOf([In][MarshalAs(UnmanagedType.Struct)] object vItem, [In] int iColumn);
     }
+
+    /// <summary>
+    /// A file or folder of a shell Folder; no member is called, it is only handed back to GetDetailsOf.
+    /// </summary>
+    [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [ComImport]
+    [TypeIdentifier]
+    public interface FolderItem
+    {
+    }
 }
