@@ -7,11 +7,11 @@ namespace Shell32
 {
     /// <summary>
     /// Minimal COM interface that declares only the members called here. The Guid and DispId values
-    /// must match the Shell dispatch interface.
+    /// must match the Shell dispatch interface. Not an embedded interop type, so that the Shell
+    /// stand-in can implement it where there is no COM.
     /// </summary>
     [Guid("D8F015C0-C278-11CE-A49E-444553540000")]
     [ComImport]
-    [TypeIdentifier]
     public interface IShellDispatch
     {
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -25,7 +25,6 @@ namespace Shell32
     /// method order.
     /// </summary>
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
-    [TypeIdentifier]
     [ComImport]
     [DefaultMember("Title")]
     public interface Folder
@@ -65,7 +64,6 @@ namespace Shell32
     /// </summary>
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
     [ComImport]
-    [TypeIdentifier]
     public interface FolderItem
     {
     }

@@ -114,8 +114,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         {
             Dictionary<string, string> metadata = new Dictionary<string, string>();
             // A new Shell.Application COM object is created for every file.
-            Type objShellAppType = Type.GetTypeFromProgID("Shell.application");
-            object objShellApp = Activator.CreateInstance(objShellAppType);
+            object objShellApp = Microsoft.VisualBasic.Interaction.CreateObject("Shell.application");
             Folder objFolder = ((IShellDispatch)objShellApp).NameSpace(System.IO.Path.GetDirectoryName(filename));
             FolderItem objFile = objFolder.ParseName(System.IO.Path.GetFileName(filename));
 

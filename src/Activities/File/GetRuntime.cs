@@ -220,11 +220,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                     if (calculateSize)
                                         dirSize = DirSize(di); 
 
-                                    // The Parent column gets the DirectoryInfo object rather than
-                                    // a path string, unlike the DirectoryName string used for
-                                    // files.
                                     fileInfoResultDataSet.Rows.Add(fileInfoResultDataSet.CreateRow(di.FullName,
-                                                                                                    di.Parent,
+                                                                                                    di.Parent.FullName,
                                                                                                     di.Name,
                                                                                                     di.Extension,
                                                                                                     dirSize,

@@ -77,7 +77,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         }
                         if (!string.IsNullOrEmpty(result))
                         {
-                            dsResult.Rows.Add(dsResult.CreateRow(fileConstruct.Source, fileConstruct.Destination, fileConstruct.Result, fileConstruct.Error, fileConstruct.IsDirectory));
+                            dsResult.Rows.Add(dsResult.CreateRow(fileConstruct.Source, fileConstruct.Result, fileConstruct.Error, fileConstruct.IsDirectory));
                         }
                     }
                 }
@@ -102,14 +102,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         if (fileConstruct.Result == Convert.ToInt32(FileError.Success))
                         {
                             // Folder mode sets attributes on the folder itself; in apply-to-all
-                            // mode SetDirectoryAttributes is not called.
+                            // mode SetDirectoryAttributes also sets them on everything inside.
                             DirectoryInfo dirInfo = new DirectoryInfo(fileConstruct.Source);
                             dirInfo.Attributes = InitFileAttributes(dirInfo.Attributes, attributeFilter);
-                            if (!applyToAll) SetDirectoryAttributes(dirInfo, attributeFilter);
+                            if (applyToAll) SetDirectoryAttributes(dirInfo, attributeFilter);
                         }
                         if (!string.IsNullOrEmpty(result))
                         {
-                            dsResult.Rows.Add(dsResult.CreateRow(fileConstruct.Source, fileConstruct.Destination, fileConstruct.Result, fileConstruct.Error, fileConstruct.IsDirectory));
+                            dsResult.Rows.Add(dsResult.CreateRow(fileConstruct.Source, fileConstruct.Result, fileConstruct.Error, fileConstruct.IsDirectory));
                         }
                     }
                 }

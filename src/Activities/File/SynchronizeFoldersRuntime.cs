@@ -125,7 +125,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         DirectoryInfo dirSource = new DirectoryInfo(fileConstruct.Source);
                         fileConstruct.IsDirectory = true;
                         fileConstruct.ModifiedDate = dirSource.LastWriteTime;
-                        fileConstruct.Destination = GenerateOutputFolderName(folder1 + "*", item, folder2 + "*", true);
+                        fileConstruct.Destination = GenerateOutputFolderName(Path.Combine(folder1, "*"), item, Path.Combine(folder2, "*"), true);
                         if (!Directory.Exists(fileConstruct.Destination))
                         {
                             Log(String.Format(R.LogCreateDirectory, fileConstruct.Destination));
@@ -138,7 +138,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         fileConstruct.ModifiedDate = fileInfo.LastWriteTime;
                         fileConstruct.Size = fileInfo.Length;
                         fileConstruct.IsDirectory = false;
-                        fileConstruct.Destination = GenerateOutputFileName(source1, item, folder2 + "*", true);
+                        fileConstruct.Destination = GenerateOutputFileName(source1, item, Path.Combine(folder2, "*"), true);
                         Log(R.ActivityRunningFileCopy, fileConstruct.Source, fileConstruct.Destination);
                         bool fileExist = System.IO.File.Exists(fileConstruct.Destination);
                         if (fileExist)
@@ -196,9 +196,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         dsResult.Rows.Add(dsResult.CreateRow(fileConstruct.Source, fileConstruct.Size, fileConstruct.ModifiedDate, fileConstruct.Destination, fileConstruct.IsDirectory, fileConstruct.Result, fileConstruct.Error));
                     }
                 }
-                // Two-way mode runs when exactCopy is false; the else branch is the mirror
+                // Two-way mode runs the second pass; the else branch is the mirror
                 // deletion pass.
-                if (!exactCopy)
+                if (!mirrored)
                 {
                     foreach (string dfile in foldersSource2)
                     {
@@ -217,7 +217,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             DirectoryInfo dirSource = new DirectoryInfo(fileConstruct.Source);
                             fileConstruct.IsDirectory = true;
                             fileConstruct.ModifiedDate = dirSource.LastWriteTime;
-                            fileConstruct.Destination = GenerateOutputFolderName(folder2 + "*", item, folder1 + "*", true);
+                            fileConstruct.Destination = GenerateOutputFolderName(Path.Combine(folder2, "*"), item, Path.Combine(folder1, "*"), true);
                             if (!Directory.Exists(fileConstruct.Destination))
                             {
                                 Log(String.Format(R.LogCreateDirectory, fileConstruct.Destination));
@@ -230,7 +230,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             fileConstruct.ModifiedDate = fileInfo.LastWriteTime;
                             fileConstruct.Size = fileInfo.Length;
                             fileConstruct.IsDirectory = false;
-                            fileConstruct.Destination = GenerateOutputFileName(source2, item, folder1 + "*", true);
+                            fileConstruct.Destination = GenerateOutputFileName(source2, item, Path.Combine(folder1, "*"), true);
                             Log(R.ActivityRunningFileCopy, fileConstruct.Source, fileConstruct.Destination);
                             // A file that the first pass wrote is skipped here but still logged
                             // and recorded with a Success result.

@@ -25,8 +25,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
     public class WaitForFileRuntime : ActivityRuntime
     {
         /// <summary>
-        /// Built from the last path segment of the File setting; it stays null when that segment is
-        /// empty, and then every name passes the include test.
+        /// Built from the last path segment of the resolved source path; it stays null when that
+        /// segment is empty, and then every name passes the include test.
         /// </summary>
         private Regex _IncludeMatcher;
         private Regex _ExcludeMatcher;
@@ -73,7 +73,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
             // Keeps the text after the last separator, which may itself be a piped list of
             // wildcard masks.
-            string fileName = Binder.File.Substring(Binder.File.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            string fileName = inputSourcePath.Substring(inputSourcePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             if (!String.IsNullOrEmpty(fileName))
                 this._IncludeMatcher = GetRegexFromPipedExpressions(fileName);
 
