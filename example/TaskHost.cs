@@ -126,8 +126,7 @@ namespace BelveNex.Host
                         runtime.ContinueOnError = bool.Parse(property.Value);
                     else if (property.Key.Equals("SessionName", StringComparison.OrdinalIgnoreCase))
                         sessionName = property.Value;
-                    if (!Fill(binder, property.Key, property.Value, runtime) && !IsHostProperty(property.Key))
-                        throw new ArgumentException("The step has no property " + property.Key);
+                    Fill(binder, property.Key, property.Value, runtime);
                 }
                 var loop = runtime as LoopingActivityRuntime;
                 if (loop != null)
@@ -163,10 +162,6 @@ namespace BelveNex.Host
             return ok;
         }
 
-        private static bool IsHostProperty(string name)
-        {
-            return name.Equals("ContinueOnError", StringComparison.OrdinalIgnoreCase) || name.Equals("SessionName", StringComparison.OrdinalIgnoreCase);
-        }
 
         private static Type BinderType(Type activity)
         {
@@ -180,16 +175,17 @@ namespace BelveNex.Host
 
         /// <summary>
         /// Sets the binder property (a dotted name reaches a nested one) to the text as written, and
-        /// its R-prefixed twin to the text after Evaluate.
+        /// its R-prefixed twin to the text after Evaluate. A property the binder lacks is only a
+        /// parameter of the step.
         /// </summary>
-        private static bool Fill(object binder, string name, string text, ActivityRuntime runtime)
+        private static void Fill(object binder, string name, string text, ActivityRuntime runtime)
         {
             string[] path = name.Split('.');
             object target = binder;
             for (int i = 0; i < path.Length - 1 && target != null; i++)
                 target = target.GetType().GetProperty(path[i])?.GetValue(target);
             if (target == null)
-                return false;
+                return;
             string last = path[path.Length - 1];
             PropertyInfo plain = target.GetType().GetProperty(last);
             PropertyInfo resolved = target.GetType().GetProperty("R" + last);
@@ -197,7 +193,6 @@ namespace BelveNex.Host
                 plain.SetValue(target, Parse(plain.PropertyType, text));
             if (resolved != null)
                 resolved.SetValue(target, Parse(resolved.PropertyType, runtime.Evaluate(text)));
-            return plain != null || resolved != null;
         }
 
         private static object Parse(Type type, string text)

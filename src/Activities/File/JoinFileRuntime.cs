@@ -103,7 +103,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                    { throw new ActivityException(FileError.ErrorFileNotExist, R.SpanFilemssing_F, missigFile); });
                     }
                     else
-                        Log(R.ActivityRunningFilePieceDoesNotExist, destFolder, num);
+                        Log(R.ActivityRunningFilePieceDoesNotExist, destFolder, fileNumber);
                     // Only the first gap is reported; later pieces are not checked.
                     break;
                 }
