@@ -63,11 +63,11 @@ namespace BelveNex.Plugins.File.Runtime.Activities.Compression
 
             if (rtBinder.PreserveFolderStructure)
             {
-                // The raw source is split on '|' and every part of the folder before the last
-                // backslash is kept, so "C:\data\in\*|x" gives a relative root of "C:\data\in\".
-                var parts = rtBinder.Source.Split('|');
+                // The resolved source is split on '|' and every part of the folder before the last
+                // separator is kept, so "C:\data\in\*|x" gives a relative root of "C:\data\in\".
+                var parts = rtBinder.RSource.Split('|');
                 //Take absolute input path until "*|" part.
-                var dirs = parts[0].Split('\\');
+                var dirs = parts[0].Split('\\', Path.DirectorySeparatorChar);
                 for (int i = 0; i < dirs.GetUpperBound(0); i++)
                 {
                     config.relativePath += dirs[i] + "\\";

@@ -5,6 +5,8 @@ namespace BelveNex.Resources.Plugins.File
     /// </summary>
     public static class R
     {
+        public const string CompStart = "Compression starts..";
+        public const string CompEnd = "Compression completed..";
         public const string ActivityRunningCSV2Dataset = "Converting CSV file {0} into dataset {1}";
         public const string ActivityRunningCalculateFileChecksum = "Calculating {1} checksum of {0} into variable {2}";
         public const string ActivityRunningConcatenateFiles = "Concatenating files into {0}";
