@@ -174,7 +174,7 @@ namespace BelveNex.Host
         }
 
         /// <summary>
-        /// Sets the binder property (a dotted name reaches a nested one) to the text as written, and
+        /// Sets the binder property (a dotted name reaches a nested one, a number an item of a list) to the text as written, and
         /// its R-prefixed twin to the text after Evaluate. A property the binder lacks is only a
         /// parameter of the step.
         /// </summary>
@@ -183,7 +183,18 @@ namespace BelveNex.Host
             string[] path = name.Split('.');
             object target = binder;
             for (int i = 0; i < path.Length - 1 && target != null; i++)
-                target = target.GetType().GetProperty(path[i])?.GetValue(target);
+            {
+                var list = target as System.Collections.IList;
+                int index;
+                if (list != null && int.TryParse(path[i], out index))
+                {
+                    while (list.Count <= index)
+                        list.Add(Activator.CreateInstance(list.GetType().GetGenericArguments()[0]));
+                    target = list[index];
+                }
+                else
+                    target = target.GetType().GetProperty(path[i])?.GetValue(target);
+            }
             if (target == null)
                 return;
             string last = path[path.Length - 1];

@@ -118,14 +118,14 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("in/keep.log", "k");
                 run.Write("in/r.dat", "r");
                 run.Write("tree/x/y/z.txt", "z");
-                Assert.True(run.Run("[Delete]\nFileMode=File\nSource={0}/in/*.txt\nResultDataset=deleted\n" +
-                                    "[Delete]\nFileMode=Folder\nSource={0}/tree/*\nIncludeSubFolders=true\nResultDataset=folders\n" +
-                                    "[Delete]\nFileMode=File\nSource={0}/in/r.dat\nRecycle=true"));
+                Assert.True(run.Run("[File.Delete]\nFileMode=File\nSource={0}/in/*.txt\nResultDataset=deleted\n" +
+                                    "[File.Delete]\nFileMode=Folder\nSource={0}/tree/*\nIncludeSubFolders=true\nResultDataset=folders\n" +
+                                    "[File.Delete]\nFileMode=File\nSource={0}/in/r.dat\nRecycle=true"));
                 Assert.Equal(new[] { "keep.log" }, Directory.GetFiles(run.PathOf("in")).Select(Path.GetFileName));
                 Assert.Empty(Directory.GetFileSystemEntries(run.PathOf("tree")));
                 Assert.Equal(new object[] { run.PathOf("tree/x/y"), run.PathOf("tree/x") }, run.Column("folders", "Source"));
 
-                Assert.False(run.Run("[Delete]\nFileMode=File\nSource={0}/in/*.zip"));
+                Assert.False(run.Run("[File.Delete]\nFileMode=File\nSource={0}/in/*.zip"));
                 Assert.Contains("error " + FileError.FileListAvailable + ":", run.Output);
             }
         }

@@ -10,7 +10,7 @@ namespace BelveNex.Plugins.File.Tests
     {
         private static string[] Names(TaskRun run, string filters)
         {
-            Assert.True(run.Run("[Get]\nSource={0}/in/*\nInfoType=File\nResultDataset=found\n" + filters));
+            Assert.True(run.Run("[File.Get]\nSource={0}/in/*\nInfoType=File\nResultDataset=found\n" + filters));
             return run.Column("found", "Filename").Cast<string>().OrderBy(n => n).ToArray();
         }
 
@@ -50,9 +50,9 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("in/open.TXT", "o");
                 Assert.Equal(new[] { "locked.txt" }, Names(run, "AttributesBinder.AttributeFilter=+r\nAttributesBinder.ReadOnly=Set"));
                 Assert.Equal(new[] { "open.TXT" }, Names(run, "AttributesBinder.AttributeFilter=-r\nAttributesBinder.ReadOnly=Clear"));
-                Assert.True(run.Run("[Get]\nSource={0}/in/*.txt\nInfoType=File\nMatchCase=true\nResultDataset=found"));
+                Assert.True(run.Run("[File.Get]\nSource={0}/in/*.txt\nInfoType=File\nMatchCase=true\nResultDataset=found"));
                 Assert.Equal(new object[] { "locked.txt" }, run.Column("found", "Filename"));
-                Assert.True(run.Run("[Get]\nSource={0}/in/*.txt\nInfoType=File\nMatchCase=false\nResultDataset=found"));
+                Assert.True(run.Run("[File.Get]\nSource={0}/in/*.txt\nInfoType=File\nMatchCase=false\nResultDataset=found"));
                 Assert.Equal(2, run.Dataset("found").Rows.Count);
             }
         }

@@ -14,8 +14,8 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("data/a.txt", "123456");
                 run.Write("data/sub/b.txt", "1234");
                 Assert.True(run.Run(
-                    "[Get]\nSource={0}/data/a.txt\nInfoType=File\nFileProperty=Size\nResultVariable=size\n" +
-                    "[Get]\nSource={0}/data\nInfoType=Folder\nCalculateSize=true\nResultDataset=info"));
+                    "[File.Get]\nSource={0}/data/a.txt\nInfoType=File\nFileProperty=Size\nResultVariable=size\n" +
+                    "[File.Get]\nSource={0}/data\nInfoType=Folder\nCalculateSize=true\nResultDataset=info"));
                 Assert.Equal("6", run.Variable("size"));
                 Assert.Equal(new object[] { run.PathOf("data") }, run.Column("info", "Fullname"));
                 Assert.Equal(new object[] { run.Root }, run.Column("info", "Parent"));
@@ -30,12 +30,12 @@ namespace BelveNex.Plugins.File.Tests
             {
                 run.Write("data/a.txt", "1");
                 Directory.CreateDirectory(run.PathOf("data/sub"));
-                Assert.True(run.Run("[Get]\nSource={0}/data/*\nInfoType=FileandFolder\nResultDataset=info\n" +
-                                    "[Get]\nInfoType=Volume\nVolumeName=/\nVolumeInfo=TotalSizeofDrive\nResultVariable=total"));
+                Assert.True(run.Run("[File.Get]\nSource={0}/data/*\nInfoType=FileandFolder\nResultDataset=info\n" +
+                                    "[File.Get]\nInfoType=Volume\nVolumeName=/\nVolumeInfo=TotalSizeofDrive\nResultVariable=total"));
                 Assert.Equal(new object[] { "false", "true" }, run.Column("info", "IsDirectory").OrderBy(v => (string)v));
                 Assert.True(long.Parse((string)run.Variable("total")) > 0);
 
-                Assert.False(run.Run("[Get]\nSource={0}/data/*.zip\nInfoType=File\nResultVariable=x"));
+                Assert.False(run.Run("[File.Get]\nSource={0}/data/*.zip\nInfoType=File\nResultVariable=x"));
                 Assert.Contains("error " + Actions.FileError.NoFilesFound + ":", run.Output);
             }
         }

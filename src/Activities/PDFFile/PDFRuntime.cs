@@ -150,6 +150,23 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
         }
 
         /// <summary>
+        /// Annotation variant: opens the existing file like the reader path, or returns the named
+        /// session, and is closed with CloseSessionExistingFile so the change is saved.
+        /// </summary>
+        protected PDFClient GetPDFClientExistingFileCustom(AnnotationBinder binder)
+        {
+            return GetPDFClientReaderCustom(binder);
+        }
+
+        /// <summary>
+        /// Saves the annotation change into the file itself, as CloseSession does in PDFSave mode.
+        /// </summary>
+        protected void CloseSessionExistingFile(PDFClient PDFClient, AnnotationBinder binder)
+        {
+            CloseSessionReader(PDFClient, binder);
+        }
+
+        /// <summary>
         /// Maps the three-choice setting onto the full save enum; only SaveCopy also sets a
         /// destination path.
         /// </summary>
