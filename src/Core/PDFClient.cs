@@ -110,6 +110,7 @@ namespace BelveNex.Plugins.File.Core
             var other = new PdfReader(file, Bytes(mergePassword));
             Copy(Pages().Select(p => Tuple.Create((PdfReader)null, p))
                 .Concat(Enumerable.Range(1, other.NumberOfPages).Select(p => Tuple.Create(other, p))));
+            other.Close();
         }
 
         /// <summary>Puts pages of Source (all, or PageNo with PageType.Page) in front of page number Page.</summary>
@@ -122,6 +123,7 @@ namespace BelveNex.Plugins.File.Core
             Copy(own.Take(before - 1).Select(p => Tuple.Create((PdfReader)null, p))
                 .Concat(inserted.Select(p => Tuple.Create(other, p)))
                 .Concat(own.Skip(before - 1).Select(p => Tuple.Create((PdfReader)null, p))));
+            other.Close();
         }
 
         public void DeltePages(List<int> pages)
@@ -280,6 +282,7 @@ namespace BelveNex.Plugins.File.Core
                     }
                 }
             });
+            other?.Close();
         }
 
         /// <summary>Text or an image in the header or footer of every page, aligned left, centre or right.</summary>
