@@ -162,7 +162,6 @@ namespace BelveNex.Host
             return ok;
         }
 
-
         private static Type BinderType(Type activity)
         {
             for (Type type = activity.BaseType; type != null; type = type.BaseType)
