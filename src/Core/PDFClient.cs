@@ -690,20 +690,17 @@ namespace BelveNex.Plugins.File.Core
                 blank.Close();
                 bytes = output.ToArray();
             }
-            if (encryption == null && (document == null || !Reader().IsEncrypted()))
+            if (encryption == null)
                 return bytes;
             var reader = new PdfReader(bytes, Bytes(password));
             var encrypted = new MemoryStream();
             var stamper = new PdfStamper(reader, encrypted);
-            if (encryption != null)
-            {
-                int permissions = (encryption.PrintAllow ? PdfWriter.AllowPrinting : 0)
-                    | (encryption.ChangeAllow ? PdfWriter.AllowModifyContents : 0) | (encryption.CopyAllow ? PdfWriter.AllowCopy : 0);
-                int level = encryption.EncryptionLevel == EncryptionLevel.RC4_40 ? PdfWriter.STANDARD_ENCRYPTION_40
-                    : encryption.EncryptionLevel == EncryptionLevel.RC4_128 ? PdfWriter.STANDARD_ENCRYPTION_128
-                    : encryption.EncryptionLevel == EncryptionLevel.AES_256 ? PdfWriter.ENCRYPTION_AES_256 : PdfWriter.ENCRYPTION_AES_128;
-                stamper.SetEncryption(Bytes(encryption.OpenPassword), Bytes(encryption.PermissionPassword), permissions, level);
-            }
+            int permissions = (encryption.PrintAllow ? PdfWriter.AllowPrinting : 0)
+                | (encryption.ChangeAllow ? PdfWriter.AllowModifyContents : 0) | (encryption.CopyAllow ? PdfWriter.AllowCopy : 0);
+            int level = encryption.EncryptionLevel == EncryptionLevel.RC4_40 ? PdfWriter.STANDARD_ENCRYPTION_40
+                : encryption.EncryptionLevel == EncryptionLevel.RC4_128 ? PdfWriter.STANDARD_ENCRYPTION_128
+                : encryption.EncryptionLevel == EncryptionLevel.AES_256 ? PdfWriter.ENCRYPTION_AES_256 : PdfWriter.ENCRYPTION_AES_128;
+            stamper.SetEncryption(Bytes(encryption.OpenPassword), Bytes(encryption.PermissionPassword), permissions, level);
             stamper.Close();
             return encrypted.ToArray();
         }
