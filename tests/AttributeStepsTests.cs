@@ -50,6 +50,14 @@ namespace BelveNex.Plugins.File.Tests
                 Assert.True(run.Run("[Touch]\nFileMode=File\nSource={0}/in/a.txt\nTouchType=Exact\n" +
                                     "HasLastWriteTime=true\nLastWriteTime.DateTimeExpression=2021-06-07 10:00:00"));
                 Assert.Equal(new DateTime(2021, 6, 7, 3, 4, 5), System.IO.File.GetLastWriteTime(file));
+
+                Directory.CreateDirectory(run.PathOf("in/sub"));
+                Assert.True(run.Run("[Touch]\nFileMode=Folder\nSource={0}/in/sub\nTouchType=Absolute\n" +
+                                    "HasLastWriteTime=true\nLastWriteTime.DateTimeExpression=2019-05-06 07:08:09\n" +
+                                    "[Touch]\nFileMode=File\nSource={0}/in\nReadOnlyOption=Ignore\nTouchType=Absolute\n" +
+                                    "HasLastWriteTime=true\nLastWriteTime.DateTimeExpression=2018-01-01 00:00:00"));
+                Assert.Equal(new DateTime(2019, 5, 6, 7, 8, 9), Directory.GetLastWriteTime(run.PathOf("in/sub")));
+                Assert.Equal(new DateTime(2018, 1, 1), System.IO.File.GetLastWriteTime(file));
             }
         }
 
@@ -60,7 +68,7 @@ namespace BelveNex.Plugins.File.Tests
             {
                 run.Write("in/a.txt", "123");
                 run.Write("in/b.csv", "1,2");
-                Assert.True(run.Run("[GetFileMetaData]\nFile={0}/in/*\nResultDataset=meta"));
+                Assert.True(run.Run("[GetFileMetaData]\nFile={0}/in\nResultDataset=meta"));
                 Assert.Equal(2, run.Dataset("meta").Rows.Count);
                 Assert.Contains("a.txt", run.Column("meta", "Name"));
                 Assert.Contains("3", run.Column("meta", "Size"));

@@ -55,24 +55,33 @@ namespace BelveNex.Plugins.File.Tests
         }
 
         [Fact]
-        public void SplitFileCutsPiecesThatJoinFileAndTheChecksumPutBackTogether()
+        public void SplitFileCutsPiecesThatJoinFilePutsBackTogether()
         {
             using (var run = new TaskRun())
             {
                 var bytes = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
                 System.IO.File.WriteAllBytes(run.PathOf("big.bin"), bytes);
                 Assert.True(run.Run("[SplitFile]\nFile={0}/big.bin\nDestination={0}/pieces\nSize=8\nByteType=KB\n" +
-                                    "[JoinFile]\nFile={0}/pieces/big.bin.1\nDestination={0}/joined.bin\nbRecycleFilePieces=true\n" +
-                                    "[CalculateFileChecksum]\nFile={0}/joined.bin\nChecksumAlgorithm=MD5\nResultVariable=a\n" +
-                                    "[CalculateFileChecksum]\nFile={0}/big.bin\nChecksumAlgorithm=MD5\nResultVariable=b"));
+                                    "[JoinFile]\nFile={0}/pieces/big.bin.1\nDestination={0}/joined.bin\nbRecycleFilePieces=true"));
                 Assert.Equal(bytes, System.IO.File.ReadAllBytes(run.PathOf("joined.bin")));
                 Assert.Empty(Directory.GetFiles(run.PathOf("pieces")));
-                using (var md5 = System.Security.Cryptography.MD5.Create())
-                    Assert.Equal(string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2"))), run.Variable("a"));
-                Assert.Equal(run.Variable("a"), run.Variable("b"));
 
                 Assert.False(run.Run("[SplitFile]\nFile={0}/big.bin\nDestination={0}/pieces\nSize=1\nByteType=MB"));
                 Assert.Contains("error " + FileError.ErrorSplitFilePieceSizeIsOverFileSize + ":", run.Output);
+            }
+        }
+
+        [Fact]
+        public void CalculateFileChecksumGivesTheHashOfTheFile()
+        {
+            using (var run = new TaskRun())
+            {
+                var bytes = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
+                System.IO.File.WriteAllBytes(run.PathOf("a.bin"), bytes);
+                Assert.True(run.Run("[CalculateFileChecksum]\nFile={0}/a.bin\nChecksumAlgorithm=MD5\nResultVariable=a"));
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                    Assert.Equal(string.Concat(md5.ComputeHash(bytes).Select(b => b.ToString("x2"))), run.Variable("a"));
+
                 Assert.False(run.Run("[CalculateFileChecksum]\nFile={0}/none.bin\nResultVariable=a"));
                 Assert.Contains("error " + FileError.FileNotFound + ":", run.Output);
             }
@@ -92,25 +101,43 @@ namespace BelveNex.Plugins.File.Tests
 
                 Assert.False(run.Run("[JoinFile]\nFile={0}/p/data.1\nDestination={0}/data2\nbAllFilePiecesMustExit=true"));
                 Assert.Contains("error " + FileError.ErrorFileNotExist + ":", run.Output);
+
+                run.Write("z/e.001", "a");
+                run.Write("z/e.002", "b");
+                Assert.True(run.Run("[JoinFile]\nFile={0}/z/e.001\nDestination={0}/e\nbRecycleFilePieces=true"));
+                Assert.Equal("ab", System.IO.File.ReadAllText(run.PathOf("e")));
+                Assert.Empty(Directory.GetFiles(run.PathOf("z")));
             }
         }
 
         [Fact]
-        public void CsvToDatasetAndBackKeepsQuotedFieldsAndChangesTheDelimiter()
+        public void CsvToDatasetKeepsQuotedFieldsAndRefusesANumericHeader()
         {
             using (var run = new TaskRun())
             {
                 run.Write("in.csv", "name,qty\n\"Smith, J\",3\nDoe,\"4\"\n");
-                Assert.True(run.Run("[CSVToDataset]\nSource={0}/in.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Comma\n" +
-                                    "[DatasetToCSV]\nSource={0}/out.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Custom\nCustomDelimiter=|"));
+                Assert.True(run.Run("[CSVToDataset]\nSource={0}/in.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Comma"));
                 Assert.Equal(new object[] { "Smith, J", "Doe" }, run.Column("rows", "name"));
-                Assert.Equal(new[] { "name|qty", "Smith, J|3", "Doe|4" }, System.IO.File.ReadAllLines(run.PathOf("out.csv")));
+                Assert.Equal(new object[] { "3", "4" }, run.Column("rows", "qty"));
 
-                Assert.False(run.Run("[DatasetToCSV]\nSource={0}/out.csv\nDataset=rows"));
-                Assert.Contains("error " + FileError.FileNameExist + ":", run.Output);
                 run.Write("num.csv", "2023,x\n1,2\n");
                 Assert.False(run.Run("[CSVToDataset]\nSource={0}/num.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Comma"));
                 Assert.Contains("error " + FileError.CSVToDataset_InvalidContents + ":", run.Output);
+            }
+        }
+
+        [Fact]
+        public void DatasetToCsvWritesTheRowsWithTheChosenDelimiterAndKeepsAnExistingFile()
+        {
+            using (var run = new TaskRun())
+            {
+                run.Write("in.csv", "name,qty\n\"Smith, J\",3\n");
+                Assert.True(run.Run("[CSVToDataset]\nSource={0}/in.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Comma\n" +
+                                    "[DatasetToCSV]\nSource={0}/out.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Custom\nCustomDelimiter=|"));
+                Assert.Equal(new[] { "name|qty", "Smith, J|3" }, System.IO.File.ReadAllLines(run.PathOf("out.csv")));
+
+                Assert.False(run.Run("[DatasetToCSV]\nSource={0}/out.csv\nDataset=rows"));
+                Assert.Contains("error " + FileError.FileNameExist + ":", run.Output);
             }
         }
 

@@ -102,7 +102,7 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("in/a.txt", "a");
                 run.Write("in/sub/c.txt", "c");
                 Assert.True(run.Run("[Rename]\nFileMode=File\nSource={0}/in/*.txt\nDestination={0}/in/*.bak\n" +
-                                    "[Rename]\nFileMode=Folder\nSource={0}/in/sub\nDestination={0}/in/renamed"));
+                                    "[ChangeFolder]\nFolder={0}/in\n[Rename]\nFileMode=Folder\nSource={0}/in/sub\nDestination=renamed"));
                 Assert.True(System.IO.File.Exists(run.PathOf("in/a.bak")));
                 Assert.False(System.IO.File.Exists(run.PathOf("in/a.txt")));
                 Assert.True(System.IO.File.Exists(run.PathOf("in/renamed/c.txt")));

@@ -31,7 +31,7 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("A/later.tmp", "x");
                 run.Write("A/later.txt", "x");
                 Assert.True(run.Run("[SynchronizeFolders]\nFolder1={0}/A\nFolder2={0}/B\nSyncType=TwoWay\n" +
-                                    "IncludeMask=*\nExcludeMask=*.tmp\nIncludeSubFolders=true"));
+                                    "ExcludeMask=*.tmp\nIncludeSubFolders=true"));
                 Assert.Contains("later.txt", Tree(run, "B"));
                 Assert.DoesNotContain("later.tmp", Tree(run, "B"));
             }

@@ -32,7 +32,7 @@ namespace BelveNex.Plugins.File.Tests
         }
 
         [Fact]
-        public void WaitForFileFindsAnExistingFileAndWaitsUntilAllAreDeleted()
+        public void WaitForFileFindsAnExistingFileAndWaitsUntilAllAreDeletedOrRenamedAway()
         {
             using (var run = new TaskRun())
             {
@@ -40,14 +40,16 @@ namespace BelveNex.Plugins.File.Tests
                 run.Write("in/b.txt", "b");
                 Task remover = Later(1500, () =>
                 {
-                    System.IO.File.Delete(run.PathOf("in/a.txt"));
+                    // Renamed by another program, as a user would: the watcher reports it as a rename.
+                    System.Diagnostics.Process.Start("mv", run.PathOf("in/a.txt") + " " + run.PathOf("in/a.bak")).WaitForExit();
+                    Thread.Sleep(1500);
                     System.IO.File.Delete(run.PathOf("in/b.txt"));
                 });
                 Assert.True(run.Run("[WaitForFile]\nFile={0}/in/*.txt\nMode=WaitUntilAnyCreated\nResultVariable=any\n" +
                                     "[WaitForFile]\nFile={0}/in/*.txt\nMode=WaitUntilAllDeleted\nResultVariable=gone"));
+                Assert.False(System.IO.File.Exists(run.PathOf("in/b.txt")));
                 remover.Wait();
                 Assert.StartsWith(run.PathOf("in/"), (string)run.Variable("any"));
-                Assert.Empty(Directory.GetFiles(run.PathOf("in")));
             }
         }
 

@@ -45,8 +45,8 @@ namespace BelveNex.Utilities.v10.Filter
             bool isFolder = Directory.Exists(parts[0]);
             string folder = isFolder ? parts[0] : Path.GetDirectoryName(parts[0]);
             var masks = parts.Skip(1).ToList();
-            if (!isFolder)
-                masks.Insert(0, Path.GetFileName(parts[0]));
+            if (!isFolder || masks.Count == 0)
+                masks.Insert(0, isFolder ? "*" : Path.GetFileName(parts[0]));
             return List(filter, folder, masks, !filter.OnlyFolders, filter.BothFileandFolder || filter.OnlyFolders);
         }
 

@@ -136,11 +136,12 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                 if (bRecycleFilePieces)
                 {
-                    // Every numeric piece found earlier is recycled, including any after a gap.
-                    foreach (int fileNumber in pieceFilesArray)
+                    // Every numeric piece found earlier is recycled under the name it was found by,
+                    // including any after a gap.
+                    foreach (var fileName in pieceFiles)
                     {
-                        var fileName = string.Format(@"{0}\{1}.{2}", foldername, filename, fileNumber);
-                        FileSendToReCycle.Send(fileName);
+                        if (IsWholeNumber(System.IO.Path.GetExtension(fileName).Replace(".", "")))
+                            FileSendToReCycle.Send(fileName);
                     }
                 }
                 Log(R.ActivityRunningJoinFileSuccess);

@@ -182,6 +182,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     // 2. [Placeholder]:\path\test???
                     // 3. [Placeholder]:\path\*test@#$%^_
                     source = GetInputSourceFolderPath(source);
+                    // A bare new name stands in the current folder, as for Copy and Move.
+                    if (string.IsNullOrEmpty(Path.GetDirectoryName(destination)))
+                        destination = Path.Combine(Environment.CurrentDirectory, destination);
 
                     List<string> folderList = GetOnlyFoldersList(source, binder);
                     folderLength = folderList.Count;

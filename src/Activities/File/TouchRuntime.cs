@@ -37,7 +37,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         private bool HasWriteAccessToFolder(string folderPath)
         {
             // Returns false only when reading the access control list throws
-            // UnauthorizedAccessException; any other exception propagates to the caller.
+            // UnauthorizedAccessException; where the platform keeps no access control lists,
+            // none denies the write. Any other exception propagates to the caller.
             try
             {
                 //Detect Access:
@@ -47,6 +48,10 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             catch (UnauthorizedAccessException)
             {
                 return false;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return true;
             }
         }
 

@@ -517,12 +517,17 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         private void OnFileDeletedRenamed(object sender, RenamedEventArgs e)
         {
             // Checks the old name, because the file that was being waited on is the one leaving.
+            // A rename away counts as a delete: the wait ends once no matching file is left.
             if ((this._IncludeMatcher == null || this._IncludeMatcher.IsMatch(e.OldName))
                 && (this._ExcludeMatcher == null || !this._ExcludeMatcher.IsMatch(e.OldName)))
             {
-                _FileSystemWatcher.EnableRaisingEvents = false;
-                FileName = e.OldFullPath;
-                WaitForFile = true;
+                fileList.Remove(e.OldFullPath);
+                if (fileList.Count == 0)
+                {
+                    _FileSystemWatcher.EnableRaisingEvents = false;
+                    FileName = e.OldFullPath;
+                    WaitForFile = true;
+                }
             }
         }
 
