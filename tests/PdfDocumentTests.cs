@@ -36,24 +36,55 @@ namespace BelveNex.Plugins.File.Tests
         }
 
         [Fact]
-        public void SessionsKeepOneDocumentAcrossStepsUntilItIsSaved()
+        public void CreateSessionOnAnEncryptedFileKeepsItsOpenPasswordAndLevel()
         {
             using (var run = new TaskRun())
             {
                 PdfFiles.Make(run, "a.pdf", false, "A1", "A2");
-                PdfFiles.Make(run, "b.pdf", false, "B1");
+                Assert.True(run.Run("[Encrypt]\nExistingPDF={0}/a.pdf\nOpenPassword=secret\nIsSetPermission=true\nPermissionPassword=owner\nEncryptionLevel=AES_256\n" +
+                                    "[CreateSession]\nSessionName=c\nPDFSessionType=Existing\nExistingPDF={0}/a.pdf\nPassword=owner\n" +
+                                    "[PDFAction.Delete]\nUseSession=true\nSessionName=c\nPageNo=1\n" +
+                                    "[EndSession]\nSessionName=c\nPDFEndSessionSave=PDFSave"));
+                Assert.Equal(new[] { "A2" }, PdfFiles.Text(run.PathOf("a.pdf"), "secret"));
+                Assert.ThrowsAny<System.Exception>(() => PdfFiles.Text(run.PathOf("a.pdf")));
+                var reader = new iTextSharp.text.pdf.PdfReader(run.PathOf("a.pdf"), System.Text.Encoding.ASCII.GetBytes("owner"));
+                Assert.Equal(iTextSharp.text.pdf.PdfWriter.ENCRYPTION_AES_256, reader.GetCryptoMode() & 7);
+                reader.Close();
+            }
+        }
+
+        [Fact]
+        public void SaveWritesTheSessionsDocumentAndKeepsTheSession()
+        {
+            using (var run = new TaskRun())
+            {
+                PdfFiles.Make(run, "a.pdf", false, "A1", "A2");
                 Assert.True(run.Run("[CreateSession]\nSessionName=n\nPDFSessionType=New\nNewPDF={0}/new.pdf\n" +
                                     "[Merge]\nUseSession=true\nSessionName=n\nMergePDF={0}/a.pdf\n" +
-                                    "[Save]\nSessionName=n\nPDFEndSessionSaveMini=SaveAs\nPDFDestination={0}/copy.pdf\n" +
-                                    "[Merge]\nUseSession=true\nSessionName=n\nMergePDF={0}/b.pdf\n" +
-                                    "[EndSession]\nSessionName=n\nPDFEndSessionSave=Save\n" +
-                                    "[CreateSession]\nSessionName=c\nPDFSessionType=Existing\nExistingPDF={0}/a.pdf\n" +
-                                    "[PDFAction.Delete]\nUseSession=true\nSessionName=c\nPageNo=1\n" +
-                                    "[EndSession]\nSessionName=c\nPDFEndSessionSave=Cancel"));
+                                    "[Save]\nSessionName=n\nPDFEndSessionSaveMini=SaveAs\nPDFDestination={0}/copy.pdf"));
                 Assert.Equal(new[] { "A1", "A2" }, PdfFiles.Text(run.PathOf("copy.pdf")));
-                Assert.Equal(new[] { "A1", "A2", "B1" }, PdfFiles.Text(run.PathOf("new.pdf")));
-                Assert.Equal(new[] { "A1", "A2" }, PdfFiles.Text(run.PathOf("a.pdf")));
+                Assert.False(System.IO.File.Exists(run.PathOf("new.pdf")));
+                Assert.Single(run.Action.Sessions);
+            }
+        }
+
+        [Fact]
+        public void EndSessionSavesToItsFileOrACopyAndEndsTheSession()
+        {
+            using (var run = new TaskRun())
+            {
+                PdfFiles.Make(run, "a.pdf", false, "A1", "A2", "A3");
+                Assert.True(run.Run("[CreateSession]\nSessionName=c\nPDFSessionType=Existing\nExistingPDF={0}/a.pdf\n" +
+                                    "[PDFAction.Delete]\nUseSession=true\nSessionName=c\nPageNo=1\n" +
+                                    "[EndSession]\nSessionName=c\nPDFEndSessionSave=SaveCopy\nPDFDestination={0}/copy.pdf"));
+                Assert.Equal(new[] { "A2", "A3" }, PdfFiles.Text(run.PathOf("copy.pdf")));
+                Assert.Equal(new[] { "A1", "A2", "A3" }, PdfFiles.Text(run.PathOf("a.pdf")));
                 Assert.Empty(run.Action.Sessions);
+
+                Assert.True(run.Run("[CreateSession]\nSessionName=c\nPDFSessionType=Existing\nExistingPDF={0}/a.pdf\n" +
+                                    "[PDFAction.Delete]\nUseSession=true\nSessionName=c\nPageNo=3\n" +
+                                    "[EndSession]\nSessionName=c\nPDFEndSessionSave=Save"));
+                Assert.Equal(new[] { "A1", "A2" }, PdfFiles.Text(run.PathOf("a.pdf")));
             }
         }
 
@@ -115,16 +146,17 @@ namespace BelveNex.Plugins.File.Tests
         {
             using (var run = new TaskRun())
             {
-                PdfFiles.Make(run, "a.pdf", false, "P1", "P2", "P3");
+                PdfFiles.Make(run, "a.pdf", false, "P1", "P2 top\nP2 end", "P3");
                 PdfFiles.Png(run, "red.png");
                 Assert.True(run.Run("[Extract]\nExistingPDF={0}/a.pdf\nExtractPDF=Text\nPageType=Page\nPageNo=2-3\nResultVariable=text\n" +
                                     "[Extract]\nExistingPDF={0}/a.pdf\nExtractPDF=Pages\nPageType=Page\nPageNo=3,1\nPDFDestinationExtract={0}/some.pdf\n" +
                                     "[Create]\nConvertFrom=File\nPDFSource={0}/red.png\nPDFDestination={0}/image.pdf\n" +
-                                    "[Extract]\nExistingPDF={0}/image.pdf\nExtractPDF=Image\nImageFormate=Png\nPageType=All\nPDFDestinationExtract={0}/images"));
-                Assert.Equal("P2" + System.Environment.NewLine + "P3", run.Variable("text"));
+                                    "[Extract]\nExistingPDF={0}/image.pdf\nExtractPDF=Image\nImageFormate=Png\nPageType=All\nPDFDestinationExtract={0}/images\n" +
+                                    "[Extract]\nExistingPDF={0}/image.pdf\nExtractPDF=Image\nImageFormate=Jpeg\nPageType=All\nPDFDestinationExtract={0}/images"));
+                Assert.Equal(string.Join(System.Environment.NewLine, "P2 top", "P2 end", "P3"), run.Variable("text"));
                 Assert.Equal(new[] { "P3", "P1" }, PdfFiles.Text(run.PathOf("some.pdf")));
-                byte[] png = System.IO.File.ReadAllBytes(run.PathOf("images/page1_image1.png"));
-                Assert.Equal(0x89, png[0]);
+                Assert.Equal(0x89, System.IO.File.ReadAllBytes(run.PathOf("images/page1_image1.png"))[0]);
+                Assert.Equal(0xFF, System.IO.File.ReadAllBytes(run.PathOf("images/page1_image1.jpg"))[0]);
             }
         }
 
@@ -133,12 +165,14 @@ namespace BelveNex.Plugins.File.Tests
         {
             using (var run = new TaskRun())
             {
-                PdfFiles.Make(run, "a.pdf", false, "Invoice 123", "Invoice 456");
-                Assert.True(run.Run("[SearchText]\nExistingPDF={0}/a.pdf\nSearchText=Invoice\nPageType=All\nDataset=all\n" +
+                PdfFiles.Make(run, "a.pdf", false, "Invoice 123", "Invoice 456\nover");
+                Assert.True(run.Run("[SearchText]\nExistingPDF={0}/a.pdf\nSearchText=456over\nPageType=All\nDataset=across\n" +
+                                    "[SearchText]\nExistingPDF={0}/a.pdf\nSearchText=Invoice\nPageType=All\nDataset=all\n" +
                                     "[SearchText]\nExistingPDF={0}/a.pdf\nSearchText=\\d+\nRegularExpression=true\nPageType=Page\nPageNo=2\nDataset=numbers"));
                 Assert.Equal(new object[] { 1, 2 }, run.Column("all", "Page"));
                 Assert.Equal(new object[] { "456" }, run.Column("numbers", "Text"));
                 Assert.Equal(new object[] { "Helvetica" }, run.Column("numbers", "FontName"));
+                Assert.Empty(run.Dataset("across").Rows);
             }
         }
 
@@ -200,20 +234,40 @@ namespace BelveNex.Plugins.File.Tests
         }
 
         [Fact]
-        public void EncryptAndDecryptChangeWhatOpensTheDocument()
+        public void EncryptMakesTheDocumentNeedItsOpenPassword()
         {
             using (var run = new TaskRun())
             {
                 PdfFiles.Make(run, "a.pdf", false, "Secret");
-                Assert.True(run.Run("[Encrypt]\nExistingPDF={0}/a.pdf\nOpenPassword=open\nIsSetPermission=true\nPermissionPassword=owner\nPrintAllow=true\nEncryptionLevel=AES_128\n" +
-                                    "[GetPDFInformation]\nExistingPDF={0}/a.pdf\nPassword=open\nDataset=info"));
-                Assert.Equal(new object[] { true }, run.Column("info", "IsEncrypted"));
+                Assert.True(run.Run("[Encrypt]\nExistingPDF={0}/a.pdf\nOpenPassword=open\nIsSetPermission=true\nPermissionPassword=owner\nPrintAllow=true\nEncryptionLevel=AES_128"));
                 Assert.Equal(new[] { "Secret" }, PdfFiles.Text(run.PathOf("a.pdf"), "open"));
                 Assert.ThrowsAny<System.Exception>(() => PdfFiles.Text(run.PathOf("a.pdf")));
+            }
+        }
 
-                Assert.True(run.Run("[Decrypt]\nExistingPDF={0}/a.pdf\nPassword=owner\n[GetPDFInformation]\nExistingPDF={0}/a.pdf\nDataset=info"));
-                Assert.Equal(new object[] { false }, run.Column("info", "IsEncrypted"));
-                Assert.Equal(new object[] { 1 }, run.Column("info", "NumberOfPages"));
+        [Fact]
+        public void DecryptTakesTheOpenPasswordOfAFileThatAllowsEverything()
+        {
+            using (var run = new TaskRun())
+            {
+                PdfFiles.Make(run, "a.pdf", false, "Secret");
+                Assert.True(run.Run("[Encrypt]\nExistingPDF={0}/a.pdf\nOpenPassword=open\n[Decrypt]\nExistingPDF={0}/a.pdf\nPassword=open"));
+                Assert.Equal(new[] { "Secret" }, PdfFiles.Text(run.PathOf("a.pdf")));
+            }
+        }
+
+        [Fact]
+        public void GetPdfInformationTellsAValidFileFromARepairedOne()
+        {
+            using (var run = new TaskRun())
+            {
+                byte[] bytes = System.IO.File.ReadAllBytes(PdfFiles.Make(run, "a.pdf", false, "P1", "P2"));
+                string text = System.Text.Encoding.GetEncoding(1252).GetString(bytes);
+                int at = text.LastIndexOf("startxref");
+                System.IO.File.WriteAllText(run.PathOf("broken.pdf"), text.Substring(0, at) + "startxref\n12\n%%EOF\n", System.Text.Encoding.GetEncoding(1252));
+                Assert.True(run.Run("[GetPDFInformation]\nExistingPDF={0}/a.pdf\nDataset=good\n[GetPDFInformation]\nExistingPDF={0}/broken.pdf\nDataset=bad"));
+                Assert.Equal(new object[] { 2, true, false }, new[] { "NumberOfPages", "IsValidPDF", "IsEncrypted" }.Select(c => run.Column("good", c).Single()));
+                Assert.Equal(new object[] { false }, run.Column("bad", "IsValidPDF"));
             }
         }
     }

@@ -78,6 +78,43 @@ namespace BelveNex.Plugins.File.Tests
             return path;
         }
 
+        /// <summary>Each form field as "name=value".</summary>
+        public static string[] Fields(string path)
+        {
+            var reader = new PdfReader(path);
+            string[] fields = reader.AcroFields.Fields.Keys.Select(name => name + "=" + reader.AcroFields.GetField(name)).ToArray();
+            reader.Close();
+            return fields;
+        }
+
+        /// <summary>Each signature as "name:verified".</summary>
+        public static string[] Signatures(string path)
+        {
+            var reader = new PdfReader(path);
+            AcroFields fields = reader.AcroFields;
+            string[] signatures = fields.GetSignatureNames().Select(name => name + ":" + fields.VerifySignature(name).Verify()).ToArray();
+            reader.Close();
+            return signatures;
+        }
+
+        /// <summary>The file names of the attachments, sorted.</summary>
+        public static string[] Attachments(string path)
+        {
+            using (var pdf = UglyToad.PdfPig.PdfDocument.Open(path))
+                return pdf.Advanced.TryGetEmbeddedFiles(out var files) ? files.Select(f => f.FileSpecification).OrderBy(f => f).ToArray() : new string[0];
+        }
+
+        /// <summary>Each annotation of a page as "subtype title default-appearance".</summary>
+        public static string[] Annotations(string path, int page)
+        {
+            var reader = new PdfReader(path);
+            PdfArray annotations = reader.GetPageN(page).GetAsArray(PdfName.Annots) ?? new PdfArray();
+            string[] result = Enumerable.Range(0, annotations.Size).Select(annotations.GetAsDict)
+                .Select(a => (a.GetAsName(PdfName.Subtype) + " " + a.GetAsString(PdfName.T) + " " + a.GetAsString(PdfName.Da)).Trim()).ToArray();
+            reader.Close();
+            return result;
+        }
+
         /// <summary>The text of each page.</summary>
         public static string[] Text(string path, string password = null)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using BelveNex.Plugins.Common;
@@ -28,6 +29,8 @@ namespace BelveNex.Plugins.File.Core
     /// </summary>
     public class PDFClient
     {
+        private const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
+
         private static readonly string[] StandardFonts =
         {
             "Courier", "Courier-Bold", "Courier-Oblique", "Courier-BoldOblique", "Helvetica", "Helvetica-Bold",
@@ -40,6 +43,11 @@ namespace BelveNex.Plugins.File.Core
         private string password;
         /// <summary>The encryption the document gets when it is written; null writes it unencrypted.</summary>
         private EncryptionConstruct encryption;
+        /// <summary>
+        /// The encryption of the file the session opened, kept as it is (open password, level,
+        /// permissions) while no Encrypt or Decrypt changes it.
+        /// </summary>
+        private PdfEncryption kept;
         private bool modified;
 
         public PDFClient(PDFConfigContruct construct)
@@ -58,20 +66,20 @@ namespace BelveNex.Plugins.File.Core
             }
             document = System.IO.File.ReadAllBytes(Construct.PDF);
             password = Construct.Password;
-            PdfReader reader = Reader();
+            // The open password of an AES-256 file cannot be worked out from the owner password, so
+            // the file's own encryption is kept. The library holds it out of public reach, and its
+            // reading leaves out the AES-256 entries that writing needs: they come from the file's
+            // encryption dictionary, which only a partial reader keeps.
+            var reader = new PdfReader(new RandomAccessFileOrArray(document), Bytes(password));
             if (reader.IsEncrypted())
             {
-                string user = reader.IsOpenedWithFullPermissions ? Encoding.GetEncoding(1252).GetString(reader.ComputeUserPassword() ?? new byte[0]) : password;
-                encryption = new EncryptionConstruct
+                kept = (PdfEncryption)typeof(PdfReader).GetProperty("Decrypt", Hidden).GetValue(reader);
+                var dictionary = (PdfDictionary)PdfReader.GetPdfObject(reader.Trailer.Get(PdfName.Encrypt));
+                foreach (var entry in new Dictionary<string, PdfName> { { "_oeKey", PdfName.OE }, { "_ueKey", PdfName.UE }, { "_perms", PdfName.Perms } })
                 {
-                    OpenPassword = user,
-                    PermissionPassword = password,
-                    IsSetPermission = true,
-                    PrintAllow = (reader.Permissions & PdfWriter.AllowPrinting) != 0,
-                    ChangeAllow = (reader.Permissions & PdfWriter.AllowModifyContents) != 0,
-                    CopyAllow = (reader.Permissions & PdfWriter.AllowCopy) != 0,
-                    EncryptionLevel = EncryptionLevel.AES_128
-                };
+                    if (dictionary.Contains(entry.Value))
+                        typeof(PdfEncryption).GetField(entry.Key, Hidden).SetValue(kept, dictionary.GetAsString(entry.Value).GetOriginalBytes());
+                }
             }
             reader.Close();
         }
@@ -85,7 +93,7 @@ namespace BelveNex.Plugins.File.Core
 
         /// <summary>
         /// PDFSave, AutoSave and Save write a changed document to its own file; SaveCopy and SaveAs
-        /// write it to closing.PDF; Cancel drops the changes.
+        /// write it to closing.PDF; Cancel writes nothing, and the changes stay in the session.
         /// </summary>
         public void Save(PDFClosingContruct closing)
         {
@@ -148,7 +156,8 @@ namespace BelveNex.Plugins.File.Core
         public string ExtractString(ExtractConstruct construct)
         {
             using (PigDocument pdf = Pig())
-                return string.Join(Environment.NewLine, PigPages(pdf, construct.PageType == PageType.Page ? construct.pageInt : null).Select(p => p.Text));
+                return string.Join(Environment.NewLine, PigPages(pdf, construct.PageType == PageType.Page ? construct.pageInt : null)
+                    .Select(p => Lines(p).Item1.Replace("\n", Environment.NewLine)));
         }
 
         /// <summary>Images of the chosen pages into the PDFDestinationExtract folder, or the chosen pages into that PDF file.</summary>
@@ -172,11 +181,19 @@ namespace BelveNex.Plugins.File.Core
                         index++;
                         byte[] bytes = image.RawBytes.ToArray();
                         bool jpeg = bytes.Length > 2 && bytes[0] == 0xFF && bytes[1] == 0xD8;
-                        if (construct.ImageFormate == ImageFormate.Jpeg ? !jpeg : !image.TryGetPng(out bytes))
+                        if (!jpeg && !image.TryGetPng(out bytes))
                             throw new NotSupportedException(string.Format("Image {0} of page {1} cannot be written as {2}", index, page.Number, construct.ImageFormate));
-                        string name = string.Format(CultureInfo.InvariantCulture, "page{0}_image{1}.{2}", page.Number, index,
-                            construct.ImageFormate == ImageFormate.Jpeg ? "jpg" : "png");
-                        System.IO.File.WriteAllBytes(Path.Combine(construct.PDFDestinationExtract, name), bytes);
+                        bool wantJpeg = construct.ImageFormate == ImageFormate.Jpeg;
+                        string name = Path.Combine(construct.PDFDestinationExtract, string.Format(CultureInfo.InvariantCulture,
+                            "page{0}_image{1}.{2}", page.Number, index, wantJpeg ? "jpg" : "png"));
+                        if (jpeg == wantJpeg)
+                            System.IO.File.WriteAllBytes(name, bytes);
+                        else
+                        {
+                            // The image is stored in the other format: System.Drawing converts it.
+                            using (var picture = System.Drawing.Image.FromStream(new MemoryStream(bytes)))
+                                picture.Save(name, wantJpeg ? System.Drawing.Imaging.ImageFormat.Jpeg : System.Drawing.Imaging.ImageFormat.Png);
+                        }
                     }
                 }
             }
@@ -322,12 +339,15 @@ namespace BelveNex.Plugins.File.Core
             });
         }
 
-        /// <summary>The document is written encrypted from now on; without permissions set, an owner password is made up and everything is allowed.</summary>
+        /// <summary>
+        /// The document is written encrypted from now on; without permissions set, everything is
+        /// allowed and the open password is the owner password too, so it can decrypt the file.
+        /// </summary>
         public void Encrypt(EncryptionConstruct construct)
         {
             if (!construct.IsSetPermission)
             {
-                construct.PermissionPassword = Guid.NewGuid().ToString("N");
+                construct.PermissionPassword = construct.OpenPassword;
                 construct.PrintAllow = construct.ChangeAllow = construct.CopyAllow = true;
             }
             encryption = construct;
@@ -339,6 +359,7 @@ namespace BelveNex.Plugins.File.Core
         {
             Rewrite((reader, stamper) => { });
             encryption = null;
+            kept = null;
         }
 
         public void FillAcroFormField(AcroFormContruct construct)
@@ -441,16 +462,28 @@ namespace BelveNex.Plugins.File.Core
             modified = true;
         }
 
-        /// <summary>Removes the named signature, or every signature when the name is empty.</summary>
+        /// <summary>
+        /// Removes the named signature in an incremental save, so the others stay valid, or every
+        /// signature when the name is empty.
+        /// </summary>
         public void RemoveSignature(string name)
         {
-            Rewrite((reader, stamper) =>
+            bool single = !string.IsNullOrEmpty(name);
+            Rewrite(single, (reader, stamper) =>
             {
                 foreach (string signature in stamper.AcroFields.GetSignatureNames().ToList())
                 {
-                    if (string.IsNullOrEmpty(name) || signature == name)
+                    if (!single || signature == name)
                         stamper.AcroFields.RemoveField(signature);
                 }
+                if (!single)
+                    return;
+                // The form's field list sits in the catalog or in the form dictionary, which the
+                // library leaves out of an incremental save: both are written again.
+                PdfObject form = reader.Catalog.Get(PdfName.Acroform);
+                stamper.Writer.AddToBody(reader.Catalog, (PdfIndirectReference)reader.Trailer.Get(PdfName.Root));
+                if (form.IsIndirect())
+                    stamper.Writer.AddToBody(PdfReader.GetPdfObject(form), (PdfIndirectReference)form);
             });
         }
 
@@ -478,7 +511,10 @@ namespace BelveNex.Plugins.File.Core
                     if (type != AttachmentType.FileName || AttachmentName(key, kept[key]) == file)
                         kept.Remove(key);
                 }
-                names.Put(PdfName.Embeddedfiles, stamper.Writer.AddToBody(PdfNameTree.WriteTree(kept, stamper.Writer)).IndirectReference);
+                if (kept.Count == 0)
+                    names.Remove(PdfName.Embeddedfiles);
+                else
+                    names.Put(PdfName.Embeddedfiles, stamper.Writer.AddToBody(PdfNameTree.WriteTree(kept, stamper.Writer)).IndirectReference);
             });
         }
 
@@ -509,7 +545,7 @@ namespace BelveNex.Plugins.File.Core
             PdfReader reader = Reader();
             Func<string, string> info = key => reader.Info.ContainsKey(key) ? reader.Info[key] : string.Empty;
             table.AddRow(Construct.PDF, info("Title"), info("Author"), info("Subject"), info("Keywords"), Date(info("CreationDate")),
-                Date(info("ModDate")), info("Creator"), reader.NumberOfPages, info("Producer"), "1." + reader.PdfVersion, true,
+                Date(info("ModDate")), info("Creator"), reader.NumberOfPages, info("Producer"), "1." + reader.PdfVersion, !reader.IsRebuilt(),
                 reader.IsEncrypted(), reader.AcroFields.GetSignatureNames().Count > 0);
             reader.Close();
             return table;
@@ -531,8 +567,9 @@ namespace BelveNex.Plugins.File.Core
                         annotation = PdfAnnotation.CreateText(writer, box, construct.Title, construct.Content, false, "Comment");
                         break;
                     case Annotation.FreeText:
-                        PdfContentByte appearance = new PdfContentByte(writer);
-                        appearance.SetFontAndSize(BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false), PDFStyle.Number(construct.Size, 12));
+                        Font font = PDFStyle.Font(construct.Font, construct.Size, null);
+                        PdfAppearance appearance = PdfAppearance.CreateAppearance(writer, width, height);
+                        appearance.SetFontAndSize(font.GetCalculatedBaseFont(false), font.Size);
                         annotation = PdfAnnotation.CreateFreeText(writer, box, construct.Content, appearance);
                         break;
                     case Annotation.Linear_Line:
@@ -641,9 +678,15 @@ namespace BelveNex.Plugins.File.Core
         /// <summary>Changes the document through a stamper.</summary>
         private void Rewrite(Action<PdfReader, PdfStamper> change)
         {
+            Rewrite(false, change);
+        }
+
+        /// <summary>Changes the document through a stamper; with append the change is added as an incremental save.</summary>
+        private void Rewrite(bool append, Action<PdfReader, PdfStamper> change)
+        {
             PdfReader reader = Reader();
             var output = new MemoryStream();
-            var stamper = new PdfStamper(reader, output);
+            var stamper = new PdfStamper(reader, output, '\0', append);
             change(reader, stamper);
             stamper.Close();
             reader.Close();
@@ -690,11 +733,17 @@ namespace BelveNex.Plugins.File.Core
                 blank.Close();
                 bytes = output.ToArray();
             }
-            if (encryption == null)
+            if (encryption == null && kept == null)
                 return bytes;
             var reader = new PdfReader(bytes, Bytes(password));
             var encrypted = new MemoryStream();
             var stamper = new PdfStamper(reader, encrypted);
+            if (encryption == null)
+            {
+                typeof(PdfWriter).GetField("Crypto", Hidden).SetValue(stamper.Writer, kept);
+                stamper.Close();
+                return encrypted.ToArray();
+            }
             int permissions = (encryption.PrintAllow ? PdfWriter.AllowPrinting : 0)
                 | (encryption.ChangeAllow ? PdfWriter.AllowModifyContents : 0) | (encryption.CopyAllow ? PdfWriter.AllowCopy : 0);
             int level = encryption.EncryptionLevel == EncryptionLevel.RC4_40 ? PdfWriter.STANDARD_ENCRYPTION_40
@@ -705,16 +754,39 @@ namespace BelveNex.Plugins.File.Core
             return encrypted.ToArray();
         }
 
-        /// <summary>Each hit: its text, its first letter and its last letter.</summary>
+        /// <summary>Each hit within one line: its text, its first letter and its last letter.</summary>
         private static IEnumerable<Tuple<string, PigLetter, PigLetter>> Find(PigPage page, string text, bool regex)
         {
-            IReadOnlyList<PigLetter> letters = page.Letters;
-            string content = string.Concat(letters.Select(l => l.Value.Length == 1 ? l.Value : "\uFFFD"));
+            var lines = Lines(page);
+            string content = lines.Item1;
             var matches = regex
                 ? Regex.Matches(content, text).Cast<Match>().Where(m => m.Length > 0).Select(m => Tuple.Create(m.Index, m.Length))
                 : Occurrences(content, text);
-            foreach (var match in matches)
-                yield return Tuple.Create(content.Substring(match.Item1, match.Item2), letters[match.Item1], letters[match.Item1 + match.Item2 - 1]);
+            foreach (var match in matches.Where(m => content.IndexOf('\n', m.Item1, m.Item2) < 0))
+                yield return Tuple.Create(content.Substring(match.Item1, match.Item2), lines.Item2[match.Item1], lines.Item2[match.Item1 + match.Item2 - 1]);
+        }
+
+        /// <summary>
+        /// The page's text with a line break wherever the baseline moves by half a letter's size or
+        /// more, and the letter at each position of it (a break stands at the letter after it).
+        /// </summary>
+        private static Tuple<string, List<PigLetter>> Lines(PigPage page)
+        {
+            var content = new StringBuilder();
+            var at = new List<PigLetter>();
+            PigLetter previous = null;
+            foreach (PigLetter letter in page.Letters)
+            {
+                if (previous != null && Math.Abs(letter.StartBaseLine.Y - previous.StartBaseLine.Y) >= previous.PointSize / 2)
+                {
+                    content.Append('\n');
+                    at.Add(letter);
+                }
+                content.Append(letter.Value.Length == 1 ? letter.Value : "\uFFFD");
+                at.Add(letter);
+                previous = letter;
+            }
+            return Tuple.Create(content.ToString(), at);
         }
 
         private static IEnumerable<Tuple<int, int>> Occurrences(string content, string text)

@@ -30,7 +30,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
 
             PDFClosingContruct pDFClosingContruct = new PDFClosingContruct();
             pDFClosingContruct.PDFEndSessionSave = endSessionBinder.PDFEndSessionSave;
-            if (endSessionBinder.PDFEndSessionSave == PDFEndSessionSave.SaveAs)
+            if (endSessionBinder.PDFEndSessionSave == PDFEndSessionSave.SaveAs || endSessionBinder.PDFEndSessionSave == PDFEndSessionSave.SaveCopy)
             {
                 pDFClosingContruct.PDF = endSessionBinder.RPDFDestination;
             }
