@@ -210,7 +210,7 @@ namespace BelveNex.Plugins.File.Runtime
 
         public static string GetFileName(string fullPath)
         {
-            return fullPath.Substring(fullPath.LastIndexOf(Path.AltDirectorySeparatorChar) + 1);
+            return fullPath.Substring(fullPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
         }
 
         public static string GetDirectoryName(string fullPath)
@@ -486,7 +486,7 @@ namespace BelveNex.Plugins.File.Runtime
                 /* dispose of the stream object to close the handle,
                 * otherwise SharePoint Designer errors on copy
                 */
-                using (new FileStream(file, FileMode.Open))
+                using (new FileStream(file, FileMode.Open, FileAccess.Read))
                 {
                     result = true;
                 }

@@ -58,6 +58,11 @@ namespace BelveNex.Plugins.File.Tests
                                     "HasLastWriteTime=true\nLastWriteTime.DateTimeExpression=2018-01-01 00:00:00"));
                 Assert.Equal(new DateTime(2019, 5, 6, 7, 8, 9), Directory.GetLastWriteTime(run.PathOf("in/sub")));
                 Assert.Equal(new DateTime(2018, 1, 1), System.IO.File.GetLastWriteTime(file));
+
+                // A read-only file keeps the flag when a date cannot be written.
+                Assert.False(run.Run("[Touch]\nFileMode=File\nSource={0}/in/b.txt\nReadOnlyOption=Treat\nTouchType=Absolute\n" +
+                                     "HasCreationTime=true\nCreationTime.DateTimeExpression=not a date"));
+                Assert.True(System.IO.File.GetAttributes(locked).HasFlag(FileAttributes.ReadOnly));
             }
         }
 

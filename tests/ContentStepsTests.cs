@@ -33,6 +33,20 @@ namespace BelveNex.Plugins.File.Tests
 
                 Assert.False(run.Run("[ReadFromFile]\nFile={0}/none.txt\nResultVariable=text"));
                 Assert.Contains("error " + FileError.ErrorFileNotExist + ":", run.Output);
+
+                // An abort while the text is read stops the task as an abort, not as a read error.
+                run.Write("big.txt", new string('x', 32 << 20));
+                var previous = run.Action;
+                var aborter = new System.Threading.Thread(() =>
+                {
+                    while (run.Action == previous)
+                        System.Threading.Thread.Sleep(1);
+                    run.Action.IsAborting = true;
+                });
+                aborter.Start();
+                Assert.False(run.Run("[ReadFromFile]\nFile={0}/big.txt\nEncodingType=Utf8\nResultVariable=big"));
+                Assert.DoesNotContain("error " + FileError.ErrorCouldNotOpenFile + ":", run.Output);
+                Assert.Contains("error: ", run.Output);
             }
         }
 
@@ -51,6 +65,11 @@ namespace BelveNex.Plugins.File.Tests
                 Assert.Contains("error " + FileError.FileAlreadyExist + ":", run.Output);
                 Assert.True(run.Run("[ConcatenateFile]\nFileA={0}/in/a.txt\nConcatenatedFile={0}/all.txt\nOverwriteFile=true\nFileEncoding=ASCII"));
                 Assert.Equal("A", System.IO.File.ReadAllText(run.PathOf("all.txt")));
+
+                run.Write("name.txt", run.PathOf("last.dat"));
+                Assert.True(run.Run("[ReadFromFile]\nFile={0}/name.txt\nResultVariable=second\n" +
+                                    "[ConcatenateFile]\nFileA={0}/in/a.txt\nFileB=%second%\nConcatenatedFile={0}/var.txt\nFileEncoding=ASCII"));
+                Assert.Equal("AZ", System.IO.File.ReadAllText(run.PathOf("var.txt")));
             }
         }
 
@@ -122,7 +141,7 @@ namespace BelveNex.Plugins.File.Tests
 
                 run.Write("num.csv", "2023,x\n1,2\n");
                 Assert.False(run.Run("[CSVToDataset]\nSource={0}/num.csv\nDataset=rows\nIsRowHeader=true\nDelimiter=Comma"));
-                Assert.Contains("error " + FileError.CSVToDataset_InvalidContents + ":", run.Output);
+                Assert.Contains("error " + FileError.CSVToDataset_HeaderTypeError + ":", run.Output);
             }
         }
 
@@ -156,7 +175,18 @@ namespace BelveNex.Plugins.File.Tests
                 Assert.Equal("d29ybGQ=", System.IO.File.ReadAllText(Directory.GetFiles(run.PathOf("encdir"), "*", SearchOption.AllDirectories).Single()).TrimEnd());
 
                 Assert.False(run.Run("[FileEncodingBase64]\nFileMode=Single\nSource={0}/in/*.txt\nDestination={0}/enc/*.b64\nAction=Encode"));
-                Assert.Contains("error " + FileError.ErrorTooManyOperation + ": File " + run.PathOf("enc/a.b64") + " already exists", run.Output);
+                Assert.Contains("error " + FileError.FileExist + ": File " + run.PathOf("enc/a.b64") + " already exists", run.Output);
+
+                // A file that cannot be written is passed over and the rest are still encoded.
+                run.Write("many/a.txt", "1");
+                run.Write("many/b.txt", "2");
+                run.Write("many/c.txt", "3");
+                string first = "out/" + Path.GetFileNameWithoutExtension(Directory.GetFiles(run.PathOf("many"))[0]) + ".b64";
+                run.Write(first, "old");
+                run.Lock(first);
+                Assert.True(run.Run("[FileEncodingBase64]\nFileMode=Single\nSource={0}/many/*.txt\nDestination={0}/out/*.b64\nAction=Encode\n" +
+                                    "OverwriteIfExist=true\nContinueOnError=true"));
+                Assert.Equal(3, Directory.GetFiles(run.PathOf("out")).Length);
             }
         }
 

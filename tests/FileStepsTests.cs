@@ -91,6 +91,39 @@ namespace BelveNex.Plugins.File.Tests
                 Assert.True(System.IO.File.Exists(run.PathOf("out/sub/c.txt")));
                 Assert.False(Directory.Exists(run.PathOf("in/sub")));
                 Assert.Equal(new object[] { FileError.FileMove, FileError.FileMove }, run.Column("moved", "Result"));
+
+                // A folder merged into an existing one keeps its source when a file was refused.
+                run.Write("src/f/keep.txt", "new");
+                run.Write("src/f/one.txt", "1");
+                run.Write("out/f/keep.txt", "old");
+                Assert.True(run.Run("[Move]\nFileMode=Folder\nSource={0}/src/f\nDestination={0}/out\nMergeIfFolderExist=true\nContinueOnError=true"));
+                Assert.Equal("new", System.IO.File.ReadAllText(run.PathOf("src/f/keep.txt")));
+                Assert.Equal("old", System.IO.File.ReadAllText(run.PathOf("out/f/keep.txt")));
+                Assert.True(System.IO.File.Exists(run.PathOf("out/f/one.txt")));
+            }
+        }
+
+        [Fact]
+        public void AnAccessDeniedThatTheTaskGoesOnFromShowsInTheResultRow()
+        {
+            using (var run = new TaskRun())
+            {
+                run.Write("in/a.txt", "a");
+                run.Write("out/a.txt", "old");
+                run.Lock("out/a.txt");
+                run.Write("in/locked.txt", "l");
+                run.Lock("in/locked.txt");
+                run.Write("A/s.txt", "new");
+                System.IO.File.SetLastWriteTime(run.Write("B/s.txt", "old"), new System.DateTime(2000, 1, 1));
+                run.Lock("B/s.txt");
+                Assert.True(run.Run("[Copy]\nFileMode=FilesByFile\nSource={0}/in/a.txt\nDestination={0}/out/*\nOverwriteIfExist=true\nContinueOnError=true\nResultDataset=copy\n" +
+                                    "[File.Delete]\nFileMode=File\nSource={0}/in/locked.txt\nContinueOnError=true\nResultDataset=delete\n" +
+                                    "[Rename]\nFileMode=File\nSource={0}/in/locked.txt\nDestination={0}/in/*.bak\nContinueOnError=true\nResultDataset=rename\n" +
+                                    "[SynchronizeFolders]\nFolder1={0}/A\nFolder2={0}/B\nSyncType=TwoWay\nIncludeMask=*\nContinueOnError=true\nResultDataset=sync"));
+                Assert.Equal(new object[] { FileError.AccessDeniedInSourceOrDestination }, run.Column("copy", "Result"));
+                Assert.Equal(new object[] { FileError.FilePermissionFailed }, run.Column("delete", "Result"));
+                Assert.Equal(new object[] { FileError.AccessDenied }, run.Column("rename", "Result"));
+                Assert.Equal(FileError.LowPermission, run.Column("sync", "Result")[0]);
             }
         }
 

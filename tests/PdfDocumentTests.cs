@@ -32,6 +32,10 @@ namespace BelveNex.Plugins.File.Tests
 
                 Assert.False(run.Run("[Create]\nConvertFrom=Text\nPDFDestination={0}/text.txt\nPDFText=x"));
                 Assert.Contains("error " + FileError.PdfDestionationNotExist + ":", run.Output);
+
+                // An existing file is kept when overwriting is off, also when the task goes on.
+                Assert.True(run.Run("[Create]\nConvertFrom=Text\nPDFDestination={0}/html.pdf\nPDFText=Other words\nContinueOnError=true"));
+                Assert.Equal(new[] { "Some bold words" }, PdfFiles.Text(run.PathOf("html.pdf")));
             }
         }
 

@@ -137,7 +137,11 @@ namespace BelveNex.Plugins.File.Tests
         public void AddPdfAttachmentsEmbedsEachMatchingFile()
         {
             using (var run = Attached())
+            {
                 Assert.Equal(new[] { "one.txt", "two.txt" }, PdfFiles.Attachments(run.PathOf("a.pdf")));
+                Assert.False(run.Run("[AddPDFAttachments]\nExistingPDF={0}/a.pdf\nFileName="));
+                Assert.Contains("error " + FileError.ErrorFileSystemFailed + ":", run.Output);
+            }
         }
 
         [Fact]
@@ -159,6 +163,11 @@ namespace BelveNex.Plugins.File.Tests
                 Assert.True(run.Run("[ExtractPDFAttachments]\nExistingPDF={0}/a.pdf\nAttachmentType=FileName\nFileName=two.txt\nDestination={0}/out"));
                 Assert.Equal(new[] { "two.txt" }, Directory.GetFiles(run.PathOf("out")).Select(Path.GetFileName));
                 Assert.Equal("second", System.IO.File.ReadAllText(run.PathOf("out/two.txt")));
+
+                run.Write("name.txt", "one.txt");
+                Assert.True(run.Run("[ReadFromFile]\nFile={0}/name.txt\nResultVariable=name\n" +
+                                    "[ExtractPDFAttachments]\nExistingPDF={0}/a.pdf\nAttachmentType=FileName\nFileName=%name%\nDestination={0}/byname"));
+                Assert.Equal("first", System.IO.File.ReadAllText(run.PathOf("byname/one.txt")));
             }
         }
 

@@ -11,6 +11,7 @@ namespace BelveNex.Plugins.File.Tests
     public class TaskRun : IDisposable
     {
         private static readonly object CurrentDirectoryLock = new object();
+        private readonly System.Collections.Generic.List<string> locked = new System.Collections.Generic.List<string>();
 
         public TaskRun()
         {
@@ -73,10 +74,29 @@ namespace BelveNex.Plugins.File.Tests
             return ds.Rows.Select(r => r[index]).ToArray();
         }
 
+        /// <summary>Makes a file immutable (chattr +i), so that even root is denied writing, renaming or deleting it.</summary>
+        public void Lock(string relative)
+        {
+            locked.Add(PathOf(relative));
+            Chattr("+i", PathOf(relative));
+        }
+
+        private static void Chattr(string flag, string path)
+        {
+            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("chattr", flag + " \"" + path + "\"") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new InvalidOperationException("chattr " + flag + " failed on " + path);
+            }
+        }
+
         public void Dispose()
         {
             try
             {
+                foreach (string file in locked)
+                    Chattr("-i", file);
                 foreach (string file in Directory.GetFiles(Root, "*", SearchOption.AllDirectories))
                     System.IO.File.SetAttributes(file, FileAttributes.Normal);
                 Directory.Delete(Root, true);

@@ -123,6 +123,7 @@ namespace BelveNex.Plugins.File.Binders.File
     {
         public string RFileA { get; set; }
         public string FileB { get; set; }
+        public string RFileB { get; set; }
         public string RConcatenatedFile { get; set; }
         public EncodingType FileEncoding { get; set; }
         public bool OverwriteFile { get; set; }

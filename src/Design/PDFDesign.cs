@@ -394,6 +394,7 @@ namespace BelveNex.Plugins.File.Binders.PDFFile
     {
         public AttachmentType AttachmentType { get; set; }
         public string FileName { get; set; }
+        public string RFileName { get; set; }
         public string RDestination { get; set; }
     }
 

@@ -8,10 +8,12 @@ namespace Shell32
     /// <summary>
     /// Minimal COM interface that declares only the members called here. The Guid and DispId values
     /// must match the Shell dispatch interface. Not an embedded interop type, so that the Shell
-    /// stand-in can implement it where there is no COM.
+    /// stand-in can implement it where there is no COM. Calls go through IDispatch by DispId,
+    /// because the interface declares only some of the COM methods.
     /// </summary>
     [Guid("D8F015C0-C278-11CE-A49E-444553540000")]
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IShellDispatch
     {
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -26,6 +28,7 @@ namespace Shell32
     /// </summary>
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("Title")]
     public interface Folder
     {

@@ -72,6 +72,10 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                 Progress = 90;
             }
+            catch (ActivityException)
+            {
+                throw;
+            }
             catch (Exception exp)
             {
                 //ActivityException wraps it into a concrete message

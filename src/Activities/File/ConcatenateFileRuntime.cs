@@ -18,7 +18,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         {
             var binder = args.Binder as ConcatenateFileBinder;
             var inputSourcePathA = binder.RFileA;
-            var inputSourcePathB = binder.FileB;
+            var inputSourcePathB = binder.RFileB;
             var outputDestinationPath = binder.RConcatenatedFile;
             var encoding = binder.FileEncoding;
             var overwriteFile = binder.OverwriteFile;

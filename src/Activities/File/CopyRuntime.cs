@@ -104,6 +104,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             }
                             catch (UnauthorizedAccessException e)
                             {
+                                fileConstruct.Result = FileError.AccessDeniedInSourceOrDestination;
+                                fileConstruct.Error = e.Message;
                                 Muffle(
                                     () =>
                                     {
@@ -129,8 +131,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             }
 
                             // The copy may have been muffled after an access error, so the archive
-                            // flag is touched only if a destination file is really there.
-                            if (System.IO.File.Exists(fileConstruct.Destination))
+                            // flag is touched only if the file was really copied there.
+                            if (fileConstruct.Result == (int) FileError.NoError && System.IO.File.Exists(fileConstruct.Destination))
                             {
                                 if (binder.ResetArchiveFlag)
                                 {
@@ -510,6 +512,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         }
                         catch (UnauthorizedAccessException e)
                         {
+                            fileConstruct.Result = FileError.AccessDeniedInSourceOrDestination;
+                            fileConstruct.Error = e.Message;
                             Muffle(
                                 () =>
                                     {

@@ -85,7 +85,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     var csvContentBuilder = new StringBuilder();
                     if (isRowHeader)
                     {
-                        csvContentBuilder.AppendLine(string.Join(delimiter, headerNames));
+                        // A name holding the delimiter is quoted, as the values below are.
+                        csvContentBuilder.AppendLine(string.Join(delimiter, headerNames.Select(name => name.Contains(delimiter) ? "\"" + name + "\"" : name)));
                     }
 
                     var cellValues = new List<string>();
@@ -119,21 +120,20 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             dataValue = GetBelveNexVariableValue(string.Format("%{0}.{1}%", dsetNm, headerName));
                             if (!string.IsNullOrEmpty(dataValue))
                             {
-                                // Only values that contain the delimiter are quoted. Embedded
-                                // quotes are not doubled, so a value holding both a quote and the
-                                // delimiter is written as it is.
+                                // Only values that contain the delimiter are quoted, and the quotes
+                                // inside them are doubled.
                                 if (dataValue.Contains(delimiter))
                                 {
-                                    dataValue = "\"" + dataValue + "\"";
+                                    dataValue = "\"" + dataValue.Replace("\"", "\"\"") + "\"";
                                 }
                             }                          
                             cellValues.Add(dataValue);
                         }
                         csvContentBuilder.AppendLine(string.Join(delimiter, cellValues));
                     }
-                    // TrimEnd removes the final line break, along with any trailing whitespace in
-                    // the last cell.
-                    System.IO.File.WriteAllText(filePath, csvContentBuilder.ToString().TrimEnd());
+                    // TrimEnd removes the final line break and keeps trailing delimiters and
+                    // whitespace of the last row.
+                    System.IO.File.WriteAllText(filePath, csvContentBuilder.ToString().TrimEnd('\r', '\n'));
                 }
                 Progress = 90;     
             }

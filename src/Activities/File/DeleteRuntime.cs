@@ -83,8 +83,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         }
                         catch (System.UnauthorizedAccessException e)
                         {
-                            // When the permission failure is suppressed, the row still shows
-                            // Result FileDelete, because Result is never changed on failure.
+                            // The row shows the permission failure also when it is suppressed.
+                            fileConstruct.Result = FileError.FilePermissionFailed;
+                            fileConstruct.Error = e.Message;
                             this.Muffle(() =>
                             {
                                 throw new ActivityException(FileError.FilePermissionFailed, e.Message); 
@@ -135,6 +136,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         }
                         catch (System.UnauthorizedAccessException e)
                         {
+                            fileConstruct.Result = FileError.FilePermissionFailed;
+                            fileConstruct.Error = e.Message;
                             this.Muffle(() =>
                             {
                                 throw new ActivityException(FileError.FilePermissionFailed, e.Message);

@@ -355,8 +355,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 //replace the source path from the directory path for this file (C: permissions)
                 folderStructure = folderStructure.Replace(sourceFolderPath, string.Empty);
 
-                //append the folder to the desitinaton path
-                destinationFolder += folderStructure;
+                //append the folder to the desitinaton path; a source at a drive root leaves no
+                //leading separator on the rest
+                destinationFolder = Path.Combine(destinationFolder, folderStructure.TrimStart(Path.DirectorySeparatorChar));
             }
 
             // Check if the directory exist, if not create it.
@@ -431,8 +432,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 //replace the source path from the directory path for this file (C: permissions)
                 folderStructure = folderStructure.Replace(sourceFolderPath, string.Empty);
 
-                //append the folder to the desitinaton path
-                destinationFolder += folderStructure;
+                //append the folder to the desitinaton path; a source at a drive root leaves no
+                //leading separator on the rest
+                destinationFolder = Path.Combine(destinationFolder, folderStructure.TrimStart(Path.DirectorySeparatorChar));
             }
 
             // Check if the directory exist, if not create it.

@@ -88,9 +88,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     foreach (string key in fieldNames.Keys)
                     {
                         string nVal = String.Empty;
-                        // A column this file did not report is left empty; TryGetValue sets the
-                        // out value to null when the key is missing.
-                        record.TryGetValue(key, out nVal);
+                        // A column this file did not report is left empty.
+                        if (!record.TryGetValue(key, out nVal))
+                            nVal = String.Empty;
                         values.Add(nVal);
                     }
                     dsResult.Rows.Add(dsResult.CreateRow(values.ToArray()));

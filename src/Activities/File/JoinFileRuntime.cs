@@ -108,9 +108,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     break;
                 }
             }
-            catch
+            catch (Exception ex) when (!(ex is BelveNexException))
             {
-                throw;
+                throw new ActivityException(FileError.ErrorSystemFail, R.ErrorFileSystemFailed_f, ex.Message);
             }
 
             Progress = 60;

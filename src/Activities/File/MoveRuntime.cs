@@ -106,8 +106,10 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             catch (System.UnauthorizedAccessException e)
                             {
                                 // Muffle decides whether the permission error is raised or
-                                // suppressed; if it is suppressed, the item keeps Result FileMove
+                                // suppressed; if it is suppressed, the item's row shows the error
                                 // and processing goes on with the next item.
+                                fileConstruct.Result = FileError.FilePermissionFailed;
+                                fileConstruct.Error = e.Message;
                                 this.Muffle(() =>
                                 {
                                     throw new ActivityException(FileError.FilePermissionFailed, e.Message);
@@ -118,8 +120,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                 throw;
                             }
 
-                            //Reset Specified Attribute 
-                            if (File.Exists(fileConstruct.Destination))
+                            //Reset Specified Attribute of a file that was moved
+                            if (fileConstruct.Result == FileError.FileMove && File.Exists(fileConstruct.Destination))
                             {
                                 if (moveBinder.ResetArchiveFlag)
                                 {
@@ -185,10 +187,10 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                     // rules as single files, and it adds its own per-file and
                                     // per-subfolder rows to the result table ahead of this
                                     // folder's row.
-                                    CopyAll(diSource, diTarget, moveBinder, datasetName, resultDataset);
-
-                                    //Delete Directory if previous copy is successful
-                                    FileRuntime.DeleteDirectory(fileConstruct.Source);
+                                    //Delete Directory if previous copy is successful: a refused or
+                                    //failed item keeps the source
+                                    if (CopyAll(diSource, diTarget, moveBinder, datasetName, resultDataset))
+                                        FileRuntime.DeleteDirectory(fileConstruct.Source);
                                 }
                             }
                         }
@@ -461,15 +463,17 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         /// </summary>
         /// <param name="source">The directory source to be copied over.</param>
         /// <param name="target">The destination of copied files.</param>
-        private void CopyAll(DirectoryInfo source, DirectoryInfo target, MoveBinder binder, string datasetName, DataSet resultDataset)
+        /// <returns>True when every file and subfolder was copied.</returns>
+        private bool CopyAll(DirectoryInfo source, DirectoryInfo target, MoveBinder binder, string datasetName, DataSet resultDataset)
         {
             // A case-insensitive match of source and target returns at once, so a folder is never
             // copied into itself.
             if (source.FullName.ToLower() == target.FullName.ToLower())
             {
                 //Both folders are the same.. Cannot Copy.
-                return;
+                return false;
             }
+            bool copiedAll = true;
 
             // Check if the target directory exists, if not, create it.
             if (Directory.Exists(target.FullName) == false)
@@ -501,6 +505,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     }
                     catch (System.UnauthorizedAccessException x)
                     {
+                        fileConstruct.Result = FileError.FilePermissionFailed;
+                        fileConstruct.Error = x.Message;
                         this.Muffle(() =>
                         {
                             throw new ActivityException(FileError.FilePermissionFailed, x.Message);
@@ -511,6 +517,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         throw;
                     }
                 }
+                copiedAll &= fileConstruct.Result == FileError.FileCopy;
 
                 if (!string.IsNullOrEmpty(datasetName))
                 {
@@ -529,8 +536,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 fileConstruct.Destination = Path.Combine(target.FullName, diSourceSubDir.Name);
 
                 // Subfolders go through the same merge rule; when a subfolder is refused, its
-                // contents are not copied, yet the caller still deletes the whole source
-                // afterwards.
+                // contents are not copied, and the caller keeps the source.
                 CheckFolderOptions(binder.MergeIfFolderExist, fileConstruct);
 
                 if (!string.IsNullOrEmpty(datasetName))
@@ -542,9 +548,12 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 if (fileConstruct.Result == FileError.FileCopy)
                 {
                     DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                    CopyAll(diSourceSubDir, nextTargetSubDir, binder, datasetName, resultDataset);
+                    copiedAll &= CopyAll(diSourceSubDir, nextTargetSubDir, binder, datasetName, resultDataset);
                 }
+                else
+                    copiedAll = false;
             }
+            return copiedAll;
         }
     }
 }

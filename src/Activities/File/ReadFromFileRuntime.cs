@@ -136,6 +136,10 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                                         }, this);
                         }
                     }
+                    catch (AmAbortException)
+                    {
+                        throw;
+                    }
                     catch
                     {
                         Muffle(() =>

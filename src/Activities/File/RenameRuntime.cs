@@ -145,6 +145,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             }
                             catch (UnauthorizedAccessException e)
                             {
+                                fileConstruct.Result = AM.FileError.AccessDenied;
+                                fileConstruct.Error = e.Message;
                                 Muffle(() => { throw new ActivityException(AM.FileError.AccessDenied, e.Message); });
                             }
                             catch
@@ -152,8 +154,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                 throw;
                             }
 
-                            // Reset archive flag for the destination file
-                            if (System.IO.File.Exists(fileConstruct.Destination))
+                            // Reset archive flag for the destination file, once it is there
+                            if (fileConstruct.Result == 0 && System.IO.File.Exists(fileConstruct.Destination))
                             {
                                 if (binder.ResetArchiveFlag)
                                 {
@@ -229,9 +231,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                     // Merges the source tree into the existing folder, applying
                                     // the file overwrite rules to each file and adding rows for
                                     // each item to the same result table, and then removes the
-                                    // source.
-                                    CopyAll(sourceDir, destinationDir, binder, resultDatasetName, resultDataset);
-                                    DeleteDirectory(fileConstruct.Source);
+                                    // source when every item was copied.
+                                    if (CopyAll(sourceDir, destinationDir, binder, resultDatasetName, resultDataset))
+                                        DeleteDirectory(fileConstruct.Source);
                                 }
                             }
                         }
@@ -489,9 +491,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         /// <summary>
         /// Recursively copies the source tree into the target, applying the same file checks as
         /// ExecuteStep and adding a row for each file and each subfolder when a dataset name is
-        /// given.
+        /// given. True when every file and subfolder was copied.
         /// </summary>
-        private void CopyAll(DirectoryInfo source, DirectoryInfo target, RenameBinder binder, string datasetName, DataSet resultDataset)
+        private bool CopyAll(DirectoryInfo source, DirectoryInfo target, RenameBinder binder, string datasetName, DataSet resultDataset)
         {
             FileConstruct fileConstruct;
 
@@ -499,8 +501,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             // We must factor in case-sensitivity. Hence use ToLower().
             if (source.FullName.ToLower() == target.FullName.ToLower())
             {
-                return;
+                return false;
             }
+            bool copiedAll = true;
 
             // Check if the target directory exists, if not, create it.
             if (Directory.Exists(target.FullName) == false)
@@ -539,6 +542,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     }
                     catch (UnauthorizedAccessException e)
                     {
+                        fileConstruct.Result = AM.FileError.AccessDenied;
+                        fileConstruct.Error = e.Message;
                         Muffle(() => { throw new ActivityException(AM.FileError.AccessDenied, e.Message); });
                     }
                     catch
@@ -546,6 +551,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         throw;
                     }
                 }
+                copiedAll &= fileConstruct.Result == 0;
 
                 if (!string.IsNullOrEmpty(datasetName))
                 {
@@ -586,9 +592,12 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 if (fileConstruct.Result == 0)
                 {
                     DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                    CopyAll(diSourceSubDir, nextTargetSubDir, binder, datasetName, resultDataset);
+                    copiedAll &= CopyAll(diSourceSubDir, nextTargetSubDir, binder, datasetName, resultDataset);
                 }
+                else
+                    copiedAll = false;
             }
+            return copiedAll;
         }
 
 

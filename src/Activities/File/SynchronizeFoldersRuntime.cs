@@ -175,12 +175,16 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             try
                             {
                                 // Overwrite is allowed because the timestamp check has already
-                                // decided the source wins.
+                                // decided the source wins; a read-only target that is included
+                                // loses the flag first so it can be overwritten.
+                                if (readOnly && fileExist) ToggleFileAttribute(fileConstruct.Destination, FileAttributes.ReadOnly);
                                 System.IO.File.Copy(fileConstruct.Source, fileConstruct.Destination, true);
                                 excludeTransferedFiles.Add(fileConstruct.Destination);
                             }
                             catch (UnauthorizedAccessException e)
                             {
+                                fileConstruct.Result = Convert.ToInt32(FileError.LowPermission);
+                                fileConstruct.Error = e.Message;
                                 Muffle(delegate { throw new ActivityException(FileError.LowPermission, e.Message); });
                             }
                             catch
@@ -272,10 +276,13 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                 {
                                     try
                                     {
+                                        if (readOnly && fileExist) ToggleFileAttribute(fileConstruct.Destination, FileAttributes.ReadOnly);
                                         System.IO.File.Copy(fileConstruct.Source, fileConstruct.Destination, true);
                                     }
                                     catch (UnauthorizedAccessException e)
                                     {
+                                        fileConstruct.Result = Convert.ToInt32(FileError.LowPermission);
+                                        fileConstruct.Error = e.Message;
                                         Muffle(delegate { throw new ActivityException(FileError.LowPermission, e.Message); });
                                     }
                                     catch

@@ -178,58 +178,63 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             Log(R.ActivityRunningTouchFileReadOnly, file);
                         else
                         {
-                            //Apply changes:
-                            if (!string.IsNullOrWhiteSpace(creationtDateTime))
+                            try
                             {
-                                if (exTouch)
+                                //Apply changes:
+                                if (!string.IsNullOrWhiteSpace(creationtDateTime))
                                 {
-                                    // Example: configured day D at 14:30 and file time 08:15:00
-                                    // give "D 08:15:00". The result is written back to the same
-                                    // variable and is then parsed again.
-                                    creationtDateTime = string.Format("{0} {1}", DateTime.Parse(creationtDateTime).ToShortDateString(), fi.CreationTime.ToLongTimeString());
-                                }
-                                if (relTouch)
-                                {
-                                    // Example: file dated D at 08:15 and a configured 14:30:00
-                                    // give "D 14:30:00".
-                                    creationtDateTime = string.Format("{0} {1}", fi.CreationTime.ToShortDateString(), DateTime.Parse(creationtDateTime).ToLongTimeString());
-                                }
+                                    if (exTouch)
+                                    {
+                                        // Example: configured day D at 14:30 and file time 08:15:00
+                                        // give "D 08:15:00". The result is written back to the same
+                                        // variable and is then parsed again.
+                                        creationtDateTime = string.Format("{0} {1}", DateTime.Parse(creationtDateTime).ToShortDateString(), fi.CreationTime.ToLongTimeString());
+                                    }
+                                    if (relTouch)
+                                    {
+                                        // Example: file dated D at 08:15 and a configured 14:30:00
+                                        // give "D 14:30:00".
+                                        creationtDateTime = string.Format("{0} {1}", fi.CreationTime.ToShortDateString(), DateTime.Parse(creationtDateTime).ToLongTimeString());
+                                    }
 
-                                // The string was built with short-date and long-time formats, so
-                                // it is parsed back using the same current culture.
-                                System.IO.File.SetCreationTime(file, DateTime.Parse(creationtDateTime));
+                                    // The string was built with short-date and long-time formats, so
+                                    // it is parsed back using the same current culture.
+                                    System.IO.File.SetCreationTime(file, DateTime.Parse(creationtDateTime));
+                                }
+                                if (!string.IsNullOrWhiteSpace(lastaccesstDateTime))
+                                {
+                                    if (exTouch)
+                                    {
+                                        lastaccesstDateTime = string.Format("{0} {1}", DateTime.Parse(lastaccesstDateTime).ToShortDateString(), fi.LastAccessTime.ToLongTimeString());
+                                    }
+                                    if (relTouch)
+                                    {
+                                        lastaccesstDateTime = string.Format("{0} {1}", fi.LastAccessTime.ToShortDateString(), DateTime.Parse(lastaccesstDateTime).ToLongTimeString());
+                                    }
+                                    System.IO.File.SetLastAccessTime(file, DateTime.Parse(lastaccesstDateTime));
+                                }
+                                if (!string.IsNullOrWhiteSpace(lastwritetDateTime))
+                                {
+                                    if (exTouch)
+                                    {
+                                        lastwritetDateTime = string.Format("{0} {1}", DateTime.Parse(lastwritetDateTime).ToShortDateString(), fi.LastWriteTime.ToLongTimeString());
+                                    }
+                                    if (relTouch)
+                                    {
+                                        lastwritetDateTime = string.Format("{0} {1}", fi.LastWriteTime.ToShortDateString(), DateTime.Parse(lastwritetDateTime).ToLongTimeString());
+                                    }
+                                    System.IO.File.SetLastWriteTime(file, DateTime.Parse(lastwritetDateTime));
+                                }
                             }
-                            if (!string.IsNullOrWhiteSpace(lastaccesstDateTime))
+                            finally
                             {
-                                if (exTouch)
+                                //Reset attr
+                                if (readonlyAttrWasRemoved)
                                 {
-                                    lastaccesstDateTime = string.Format("{0} {1}", DateTime.Parse(lastaccesstDateTime).ToShortDateString(), fi.LastAccessTime.ToLongTimeString());
+                                    // Restores the attribute after the three timestamps, also when
+                                    // one of them could not be written.
+                                    fi.IsReadOnly = true;
                                 }
-                                if (relTouch)
-                                {
-                                    lastaccesstDateTime = string.Format("{0} {1}", fi.LastAccessTime.ToShortDateString(), DateTime.Parse(lastaccesstDateTime).ToLongTimeString());
-                                }
-                                System.IO.File.SetLastAccessTime(file, DateTime.Parse(lastaccesstDateTime));
-                            }
-                            if (!string.IsNullOrWhiteSpace(lastwritetDateTime))
-                            {
-                                if (exTouch)
-                                {
-                                    lastwritetDateTime = string.Format("{0} {1}", DateTime.Parse(lastwritetDateTime).ToShortDateString(), fi.LastWriteTime.ToLongTimeString());
-                                }
-                                if (relTouch)
-                                {
-                                    lastwritetDateTime = string.Format("{0} {1}", fi.LastWriteTime.ToShortDateString(), DateTime.Parse(lastwritetDateTime).ToLongTimeString());
-                                }
-                                System.IO.File.SetLastWriteTime(file, DateTime.Parse(lastwritetDateTime));
-                            }
-
-                            //Reset attr
-                            if (readonlyAttrWasRemoved)
-                            {
-                                // Restores the attribute only after all three timestamps have been
-                                // written.
-                                fi.IsReadOnly = true;
                             }
 
                         }
@@ -285,7 +290,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             // read, not just when it carries the ReadOnly bit.
                             if (this.IsFolderReadOnly(folder) || !this.HasWriteAccessToFolder(folder))
                             {
-                                readonlyAttrWasRemoved = true;
+                                // Only a ReadOnly bit that was there is put back afterwards.
+                                readonlyAttrWasRemoved = this.IsFolderReadOnly(folder);
                                 // Clears only the ReadOnly bit and keeps every other attribute.
                                 di.Attributes = di.Attributes & ~FileAttributes.ReadOnly;
                             }

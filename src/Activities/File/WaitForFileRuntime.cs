@@ -47,14 +47,16 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         private List<string> fileList;
 
         /// <summary>
-        /// Resets the per-run state first, because the runtime object keeps FileName and
-        /// WaitForFile in fields and a value left over from an earlier run would end the wait at
-        /// once.
+        /// Resets the per-run state first, because the runtime object keeps FileName, WaitForFile
+        /// and the matchers in fields, and a value left over from an earlier run would end the
+        /// wait at once or filter the wrong names.
         /// </summary>
         protected override void ExecuteStep(ExecuteArgs args)
         {
             FileName = string.Empty;
             WaitForFile = false;
+            _IncludeMatcher = null;
+            _ExcludeMatcher = null;
 
             Binder = (WaitForFileBinder)args.Binder;
             Log(R.ActivityRunningWaitForFile, Binder.File);
@@ -108,12 +110,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     if (IsTaskAborting)
                     {
+                        _FileSystemWatcher.Dispose();
                         throw new AmAbortException();
                     }
 
                     PumpMessages();
                     Thread.Sleep(100);
                 }
+                _FileSystemWatcher.Dispose();
 
                 if (!String.IsNullOrEmpty(Binder.ResultVariable))
                 {
@@ -289,12 +293,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     {
                         if (IsTaskAborting)
                         {
+                            _FileSystemWatcher.Dispose();
                             throw new AmAbortException();
                         }
 
                         PumpMessages();
                         Thread.Sleep(100);
                     }
+                    _FileSystemWatcher.Dispose();
 
                     // The file may still be open by the writer when its Created event fires, so
                     // the optional in-use wait happens before any details are read.
@@ -400,12 +406,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     {
                         if (IsTaskAborting)
                         {
+                            _FileSystemWatcher.Dispose();
                             throw new AmAbortException();
                         }
 
                         PumpMessages();
                         Thread.Sleep(100);
                     }
+                    _FileSystemWatcher.Dispose();
 
                     if (!String.IsNullOrEmpty(Binder.ResultVariable))
                     {

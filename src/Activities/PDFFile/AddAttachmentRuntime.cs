@@ -32,8 +32,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
 
             //File(s) filter
             List<string> fileList = new List<string>();
-            // Filter errors are swallowed, and fileList then stays empty; the step still opens the
-            // session and calls AddAttachments.
+            // A filter error goes through Muffle; if it lets the task go on, fileList stays empty
+            // and the step still opens the session and calls AddAttachments.
             try
             {
                 FilterConstruct fc = new FilterConstruct();
@@ -43,8 +43,9 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
                 FileFilter filter = new FileFilter { StopExecution = false};
                 fileList = filter.GetFileList(fc);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Muffle(() => { throw new ActivityException(FileError.ErrorFileSystemFailed, R.ErrorFileSystemFailed_f, ex.Message); });
             }
             
             Progress = 30;

@@ -51,7 +51,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
                     {
                         this.Muffle(delegate()
                         {
-                            throw new ActivityException(FileError.FileNotExist, R.FileExist_f, pDFConfigContruct.PDF);
+                            throw new ActivityException(FileError.FileAlreadyExist, R.FileExist_f, pDFConfigContruct.PDF);
                         });
                     }
                 }

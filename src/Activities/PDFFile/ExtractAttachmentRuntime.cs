@@ -24,11 +24,11 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
             PDFClient PDFClient = null;
 
             string destination = binder.RDestination;
-            // The file name is passed whatever the AttachmentType; the check below assigns the
-            // same value again.
+            // The file name is passed whatever the AttachmentType; in FileName mode it is the
+            // resolved name.
             string file = binder.FileName;
             if(binder.AttachmentType == AttachmentType.FileName){
-                file = binder.FileName;
+                file = binder.RFileName;
             }
             Progress = 30;
             PDFClient = GetPDFClientCustom(binder);

@@ -50,11 +50,12 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
             {
                 
                  // When the file already exists and overwriting is off, the error goes through
-                 // Muffle, so whether the step stops here depends on how Muffle handles it.
+                 // Muffle, and if Muffle lets the task go on, the existing file is left as it is.
                  // Otherwise creation goes on and writes to the same path.
                  if (!overwriteIfdocumentExist)
                     {
                         Muffle(() => { throw new ActivityException(FileError.PdfDestionationNotExist, R.FileExist_f, destionationPDF); });
+                        return;
                     }
             }
            

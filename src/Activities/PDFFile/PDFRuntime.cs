@@ -53,7 +53,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
                 {
                     if (!bExist)
                     {
-                        Muffle(() => { throw new ActivityException(FileError.ErrorFileNotExist, R.FileExist_f, construct.PDF); });
+                        Muffle(() => { throw new ActivityException(FileError.ErrorFileAlreadyExist, R.FileExist_f, construct.PDF); });
                     }
                 }
             }

@@ -73,9 +73,9 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                     Muffle(() => { throw new ActivityException(FileError.ErrorNoFilesFound, R.ErrorNoFilesFound); });
                 }
 
-                try
+                foreach (var filePath in fileList)
                 {
-                    foreach (var filePath in fileList)
+                    try
                     {
                         // Abort process if aborted pressed
                         if (IsTaskAborting) 
@@ -112,20 +112,20 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                             ProcessFile(enc, binder, fileConstruct);
                         }
                     }
-                }
-                catch (UnauthorizedAccessException ex)
-                {
-                    Muffle(() => { throw new ActivityException(FileError.ErrorAccessDenied2, ex.Message); });
-                }
-                catch (System.IO.IOException ex)
-                {
-                    Muffle(() => { throw new ActivityException(FileError.ErrorAccessDenied2, ex.Message); });
-                }
-                catch (Exception ex)
-                {
-                    // Any failure other than an access or IO error ends the whole step, even if
-                    // Muffle would have let it continue.
-                    throw new ActivityException(FileError.ErrorTooManyOperation, ex.Message);
+                    catch (UnauthorizedAccessException ex)
+                    {
+                        Muffle(() => { throw new ActivityException(FileError.ErrorAccessDenied2, ex.Message); });
+                    }
+                    catch (System.IO.IOException ex)
+                    {
+                        Muffle(() => { throw new ActivityException(FileError.ErrorAccessDenied2, ex.Message); });
+                    }
+                    catch (Exception ex) when (!(ex is BelveNexException || ex is AmAbortException))
+                    {
+                        // Any failure other than an access or IO error, an abort or an activity's
+                        // own error, ends the whole step, even if Muffle would have let it continue.
+                        throw new ActivityException(FileError.ErrorTooManyOperation, ex.Message);
+                    }
                 }
             }
             // All Mode logic
@@ -159,10 +159,11 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                     // in All mode.
                     fileConstruct.Destination = GenerateOutputFolderName(source, path, destination, true);
 
-                    // Unlike the subfolder loop in ProcessAll, Result is not checked here, so
-                    // ProcessAll runs even when a folder option fails.
+                    // As in the subfolder loop in ProcessAll, a folder whose option fails is
+                    // skipped.
                     CheckFolderOptions(binder.MergeIfFolderExist, fileConstruct);
-                    ProcessAll(enc, fileConstruct, binder);
+                    if (fileConstruct.Result == (int)FileError.Ok)
+                        ProcessAll(enc, fileConstruct, binder);
                 }
             }
             Progress = 90;
