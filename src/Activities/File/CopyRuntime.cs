@@ -61,7 +61,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                         FileConstruct fileConstruct = new FileConstruct
                         {
-                            Result = (int) FileError.NoError,
+                            Result = FileError.NoError,
                             IsDirectory = false,
                             Error = "Successful",
                             Source = file,
@@ -93,7 +93,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             throw;
                         }
 
-                        if (fileConstruct.Result == (int) FileError.NoError)
+                        if (fileConstruct.Result == FileError.NoError)
                         {
                             try
                             {
@@ -132,7 +132,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                             // The copy may have been muffled after an access error, so the archive
                             // flag is touched only if the file was really copied there.
-                            if (fileConstruct.Result == (int) FileError.NoError && System.IO.File.Exists(fileConstruct.Destination))
+                            if (fileConstruct.Result == FileError.NoError && System.IO.File.Exists(fileConstruct.Destination))
                             {
                                 if (binder.ResetArchiveFlag)
                                 {
@@ -171,7 +171,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                         FileConstruct folderConstruct = new FileConstruct
                         {
-                            Result = 0,
+                            Result = FileError.NoError,
                             IsDirectory = true,
                             Source = folder,
                             Destination = GenerateOutputFolderName(inputPath, folder, outputPath,
@@ -183,7 +183,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         // destination folder may be copied into. A non-zero Result skips the whole
                         // subtree.
                         CheckFolderOptions(binder.MergeIfFolderExist, folderConstruct);
-                        if (folderConstruct.Result == (int) FileError.NoError)
+                        if (folderConstruct.Result == FileError.NoError)
                         {
                             DirectoryInfo source = new DirectoryInfo(folderConstruct.Source);
                             DirectoryInfo destination = new DirectoryInfo(folderConstruct.Destination);
@@ -310,7 +310,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             {
                 if (destinationExists)
                 {
-                    fileConstruct.Result = (int) FileError.FileAlreadyExist;
+                    fileConstruct.Result = FileError.FileAlreadyExist;
                     fileConstruct.Error = string.Format(R.ErrorFileAlreadyExist_f, fileConstruct.Destination);
                     Muffle(() =>
                                {
@@ -327,7 +327,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     if (!destinationExists)
                     {
-                        fileConstruct.Result = (int) FileError.NoFileAtDestination;
+                        fileConstruct.Result = FileError.NoFileAtDestination;
                         fileConstruct.Error = string.Format(R.ErrorFileNotExistAtDestination_f,
                                                             fileConstruct.Destination);
                         Muffle(() =>
@@ -351,7 +351,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         int resultCompare = DateTime.Compare(sourceFile.LastWriteTime, destinationFile.LastWriteTime);
                         if (resultCompare <= 0)
                         {
-                            fileConstruct.Result = (int) FileError.FileIsNewer;
+                            fileConstruct.Result = FileError.FileIsNewer;
                             fileConstruct.Error = string.Format(R.ErrorFileIsNewerThanSource_f,
                                                                 fileConstruct.Destination);
                             Muffle(() =>
@@ -373,7 +373,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         if ((System.IO.File.GetAttributes(fileConstruct.Destination) & FileAttributes.ReadOnly) ==
                             FileAttributes.ReadOnly)
                         {
-                            fileConstruct.Result = (int) FileError.FileIsReadOnly;
+                            fileConstruct.Result = FileError.FileIsReadOnly;
                             fileConstruct.Error = string.Format(R.ErrorFileIsReadOnly_f, fileConstruct.Destination);
                             Muffle(() =>
                                        {
@@ -393,7 +393,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         if ((System.IO.File.GetAttributes(fileConstruct.Destination) & FileAttributes.Hidden) ==
                             FileAttributes.Hidden)
                         {
-                            fileConstruct.Result = (int) FileError.FileIsHidden;
+                            fileConstruct.Result = FileError.FileIsHidden;
                             fileConstruct.Error = string.Format(R.ErrorFileIsHidden_f, fileConstruct.Destination);
                             Muffle(() =>
                                        {
@@ -493,7 +493,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                     FileConstruct fileConstruct = new FileConstruct
                     {
-                        Result = (int) FileError.NoError,
+                        Result = FileError.NoError,
                         IsDirectory = false,
                         Source = fi.FullName,
                         Destination = destinationFile
@@ -502,7 +502,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                     // Verify checkboxs and algorithms
                     CheckFileOptions(binder, fileConstruct);
-                    if (fileConstruct.Result == (int) FileError.NoError)
+                    if (fileConstruct.Result == FileError.NoError)
                     {
                         try
                         {
@@ -543,7 +543,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             {
                 FileConstruct folderConstruct = new FileConstruct
                 {
-                    Result = 0,
+                    Result = FileError.NoError,
                     IsDirectory = true,
                     Source = subdirectory.FullName,
                     Destination = System.IO.Path.Combine(target.FullName, subdirectory.Name)
@@ -561,7 +561,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                                                                    folderConstruct.IsDirectory));
                 }
 
-                if (folderConstruct.Result == (int) FileError.NoError)
+                if (folderConstruct.Result == FileError.NoError)
                 {
                     // CreateSubdirectory returns the existing folder if it is already there, which
                     // is what lets a permitted merge continue into it.

@@ -293,7 +293,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 var exist = Directory.Exists(fileConstruct.Destination);
                 if (exist)
                 {
-                    fileConstruct.Result = (int) FileError.FolderAlreadyExist;
+                    fileConstruct.Result = FileError.FolderAlreadyExist;
                     fileConstruct.Error = string.Format(R.ErrorFolderAlreadyExist_f, fileConstruct.Destination);
                     Muffle(() => { throw new ActivityException(FileError.FolderAlreadyExist, fileConstruct.Error); });
                 }

@@ -216,7 +216,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             catch (Exception ex)
             {
 
-                throw new ActivityException((System.IConvertible)AM.Actions.FileError.Unknown, R.ErrorFileSystemFailed_f, ex.Message);
+                throw new ActivityException(AM.Actions.FileError.Unknown, R.ErrorFileSystemFailed_f, ex.Message);
             }
 
             Progress = 90;
@@ -247,7 +247,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 // silently counts as "no files".
                 if (!Directory.Exists(folderName))
                 {
-                    throw new ActivityException((System.IConvertible)AM.Actions.FileError.SourceFolderDoesNotExist, R.ErrorFolderNotExist_f, folderName);
+                    throw new ActivityException(AM.Actions.FileError.SourceFolderDoesNotExist, R.ErrorFolderNotExist_f, folderName);
                 }
             }
             else

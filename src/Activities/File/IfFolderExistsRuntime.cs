@@ -82,7 +82,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             catch (Exception ex)
             {
 
-                throw new ActivityException((System.IConvertible)AM.Actions.FileError.Unknown, R.ErrorFileSystemFailed_f, ex.Message);
+                throw new ActivityException(AM.Actions.FileError.Unknown, R.ErrorFileSystemFailed_f, ex.Message);
             }
 
             Progress = 90;

@@ -102,7 +102,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                         // Process file.
                         FileConstruct fileConstruct = new FileConstruct();
-                        fileConstruct.Result = 0;
+                        fileConstruct.Result = AM.FileError.NoError;
                         fileConstruct.IsDirectory = false;
                         fileConstruct.Source = file;
                         // The destination is built for each file from the source pattern, so a
@@ -114,7 +114,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         // checks the target path.
                         CheckFileOptions(binder, fileConstruct);
 
-                        if (fileConstruct.Result == 0)
+                        if (fileConstruct.Result == AM.FileError.NoError)
                         {
                             try
                             {
@@ -155,7 +155,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             }
 
                             // Reset archive flag for the destination file, once it is there
-                            if (fileConstruct.Result == 0 && System.IO.File.Exists(fileConstruct.Destination))
+                            if (fileConstruct.Result == AM.FileError.NoError && System.IO.File.Exists(fileConstruct.Destination))
                             {
                                 if (binder.ResetArchiveFlag)
                                 {
@@ -202,7 +202,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                             Progress = Progress + 1;
 
                         FileConstruct fileConstruct = new FileConstruct();
-                        fileConstruct.Result = 0;
+                        fileConstruct.Result = AM.FileError.NoError;
                         fileConstruct.IsDirectory = true;
                         fileConstruct.Source = folder;
                         // The last argument is always true here, whatever the binder says. Compare
@@ -214,7 +214,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         // binder's overwrite options.
                         CheckFolderOptions(false, fileConstruct);
 
-                        if (fileConstruct.Result == 0)
+                        if (fileConstruct.Result == AM.FileError.NoError)
                         {
                             if (!Directory.Exists(fileConstruct.Destination))
                             {
@@ -359,7 +359,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                 if (fileExists)
                 {
-                    fileConstruct.Result =(int) AM.FileError.FileAlreadyExist;
+                    fileConstruct.Result = AM.FileError.FileAlreadyExist;
                     fileConstruct.Error =string.Format(R.ErrorFileAlreadyExist_f, fileConstruct.Destination);
                     Muffle(() => { throw new ActivityException(AM.FileError.FileAlreadyExist, fileConstruct.Error); });
                 }
@@ -373,7 +373,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             {
                 if (!fileExists)
                 {
-                    fileConstruct.Result = (int)AM.FileError.FileNotExist;
+                    fileConstruct.Result = AM.FileError.FileNotExist;
                     fileConstruct.Error = string.Format(R.ErrorFileNotExistAtDestination_f, fileConstruct.Destination);
                     Muffle(() => { throw new ActivityException(AM.FileError.FileNotExist, fileConstruct.Error); });
                 }
@@ -393,7 +393,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                     if (compareResult <= 0)
                     {
-                        fileConstruct.Result = (int)AM.FileError.FileNewer;
+                        fileConstruct.Result = AM.FileError.FileNewer;
                         fileConstruct.Error = string.Format(R.ErrorFileIsNewerThanSource_f, fileConstruct.Destination);
                         Muffle(() => { throw new ActivityException(AM.FileError.FileNewer, fileConstruct.Error); });
                     }
@@ -410,7 +410,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     if ((System.IO.File.GetAttributes(fileConstruct.Destination) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                     {
-                        fileConstruct.Result = (int)AM.FileError.FileReadOnly;
+                        fileConstruct.Result = AM.FileError.FileReadOnly;
                         fileConstruct.Error = string.Format(R.ErrorFileIsReadOnly_f, fileConstruct.Destination);
                         Muffle(() => { throw new ActivityException(AM.FileError.FileReadOnly, fileConstruct.Error); });
                     }
@@ -424,7 +424,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     if ((System.IO.File.GetAttributes(fileConstruct.Destination) & FileAttributes.Hidden) == FileAttributes.Hidden)
                     {
-                        fileConstruct.Result = (int)AM.FileError.FileHidden;
+                        fileConstruct.Result = AM.FileError.FileHidden;
                         fileConstruct.Error = string.Format(R.ErrorFileIsHidden_f, fileConstruct.Destination);
                         Muffle(() => { throw new ActivityException(AM.FileError.FileHidden, fileConstruct.Error); });
                     }
@@ -525,14 +525,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                 // Process file.
                 fileConstruct = new FileConstruct();
-                fileConstruct.Result = 0;
+                fileConstruct.Result = AM.FileError.NoError;
                 fileConstruct.IsDirectory = false;
                 fileConstruct.Source = fi.FullName;
                 // Destination is always a full path target file in source folder
                 fileConstruct.Destination = destFile;
                 CheckFileOptions(binder, fileConstruct);
 
-                if (fileConstruct.Result == 0)
+                if (fileConstruct.Result == AM.FileError.NoError)
                 {
                     try
                     {
@@ -551,7 +551,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         throw;
                     }
                 }
-                copiedAll &= fileConstruct.Result == 0;
+                copiedAll &= fileConstruct.Result == AM.FileError.NoError;
 
                 if (!string.IsNullOrEmpty(datasetName))
                 {
@@ -569,7 +569,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
             {
                 // Process file.
                 fileConstruct = new FileConstruct();
-                fileConstruct.Result = 0;
+                fileConstruct.Result = AM.FileError.NoError;
                 fileConstruct.IsDirectory = true;
                 fileConstruct.Source = diSourceSubDir.FullName;
                 fileConstruct.Destination = Path.Combine(target.FullName, diSourceSubDir.Name);
@@ -589,7 +589,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
                 // A subfolder row is added before the recursion runs, so in the table a folder
                 // always comes ahead of the files copied into it.
-                if (fileConstruct.Result == 0)
+                if (fileConstruct.Result == AM.FileError.NoError)
                 {
                     DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
                     copiedAll &= CopyAll(diSourceSubDir, nextTargetSubDir, binder, datasetName, resultDataset);

@@ -40,7 +40,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
                 // height and bottom margin. Alignment is set in both.
                 hfConstruct.HeaderText = binder.RHeaderText;
 
-                Log((string)(R.ActivityAddHeaderFooter), PDFClient.Construct.PDF, hfConstruct.HeaderText);
+                Log(R.ActivityAddHeaderFooter, PDFClient.Construct.PDF, hfConstruct.HeaderText);
                 
                 hfConstruct.Font = binder.Font;
                 hfConstruct.Size = binder.RSize;
@@ -54,7 +54,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
             {
                 hfConstruct.ImageFile = binder.RImageFile;
 
-                Log((string)(R.ActivityAddHeaderFooterImage), PDFClient.Construct.PDF);
+                Log(R.ActivityAddHeaderFooterImage, PDFClient.Construct.PDF);
 
                 // The image is checked only after logging, so the log line appears even when the
                 // file is missing.

@@ -23,7 +23,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
             GetAttachmentInfoBinder binder = (GetAttachmentInfoBinder)args.Binder;
             PDFClient PDFClient = null;
 
-            string ds = (string)binder.RDataset;
+            string ds = binder.RDataset;
 
             // This File/Description dataset is replaced by the result of GetAttachmentsInfo before
             // it is used.

@@ -22,7 +22,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.PDFFile
             GetInfoBinder binder = (GetInfoBinder)args.Binder;
             PDFClient PDFClient = null;
 
-            string ds = (string)binder.RDataset;
+            string ds = binder.RDataset;
 
             // These columns are replaced by what GetPDFInfo returns, so column changes belong
             // there.

@@ -2,7 +2,7 @@ namespace BelveNex.Plugins.File.Actions
 {
     /// <summary>
     /// The plug-in's error and result codes. Ints, not an enum: steps store them in FileConstruct.Result
-    /// both cast and bare. NoError, Ok and Success are 0; every other code differs from them.
+    /// as they are. NoError, Ok and Success are 0; every other code differs from them.
     /// </summary>
     public static class FileError
     {

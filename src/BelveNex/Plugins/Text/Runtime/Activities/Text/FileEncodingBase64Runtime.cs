@@ -89,7 +89,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                         }
 
                         var fileConstruct = new FileConstruct();
-                        fileConstruct.Result = (int)FileError.Ok;
+                        fileConstruct.Result = FileError.Ok;
                         // Always false inside this branch, because the branch is only entered in
                         // Single mode.
                         fileConstruct.IsDirectory = binder.FileMode == FileModeOperation.All;
@@ -107,7 +107,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
 
                         // CheckFileOptions sets Result to an error code when a rule fails, and
                         // that file is then skipped.
-                        if (fileConstruct.Result == (int)FileError.Ok)
+                        if (fileConstruct.Result == FileError.Ok)
                         {
                             ProcessFile(enc, binder, fileConstruct);
                         }
@@ -152,7 +152,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                         Progress++;
                     }
                     var fileConstruct = new FileConstruct();
-                    fileConstruct.Result = (int)FileError.Ok;
+                    fileConstruct.Result = FileError.Ok;
                     fileConstruct.IsDirectory = true;
                     fileConstruct.Source = path;
                     // The last argument is passed as true, so the folder structure is always kept
@@ -162,7 +162,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                     // As in the subfolder loop in ProcessAll, a folder whose option fails is
                     // skipped.
                     CheckFolderOptions(binder.MergeIfFolderExist, fileConstruct);
-                    if (fileConstruct.Result == (int)FileError.Ok)
+                    if (fileConstruct.Result == FileError.Ok)
                         ProcessAll(enc, fileConstruct, binder);
                 }
             }
@@ -220,7 +220,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
             // same as with &&.
             if (!binder.OverwriteIfExist & isExist)
             {
-                fileConstruct.Result = (int)FileError.FileExist;
+                fileConstruct.Result = FileError.FileExist;
                 fileConstruct.Error = string.Format(R.ErrorFileAlreadyExist_f, fileConstruct.Destination);
                 Muffle(() => { throw new ActivityException(FileError.FileExist, fileConstruct.Error); });
             }
@@ -229,7 +229,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                 // Does not exist at destination, cancel
                 if (binder.OverwriteIfAtDestination && !isExist)
                 {
-                    fileConstruct.Result = (int)FileError.FileNotExistAtDestination;
+                    fileConstruct.Result = FileError.FileNotExistAtDestination;
                     fileConstruct.Error = string.Format(R.ErrorFileNotExistAtDestination_f, fileConstruct.Destination);
                     Muffle(() => { throw new ActivityException(FileError.FileNotExistAtDestination, fileConstruct.Error); });
                 }
@@ -248,7 +248,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                         // strictly newer than the destination.
                         if (result <= 0)
                         {
-                            fileConstruct.Result = (int)FileError.CannotOverwriteNewFile;
+                            fileConstruct.Result = FileError.CannotOverwriteNewFile;
                             fileConstruct.Error = string.Format(R.ErrorFileIsNewerThanSource_f, fileConstruct.Destination);
                             Muffle(() => { throw new ActivityException(FileError.CannotOverwriteNewFile, fileConstruct.Error); });
                         }
@@ -266,7 +266,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                         // Is readonly and cancel
                         if ((System.IO.File.GetAttributes(fileConstruct.Destination) & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly)
                         {
-                            fileConstruct.Result = (int)FileError.FileIsReadOnly;
+                            fileConstruct.Result = FileError.FileIsReadOnly;
                             fileConstruct.Error = string.Format(R.ErrorFileIsReadOnly_f, fileConstruct.Destination);
                             Muffle(() => { throw new ActivityException(FileError.FileIsReadOnly, fileConstruct.Error); });
                         }
@@ -282,7 +282,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                         // Is hidden and cancel
                         if ((System.IO.File.GetAttributes(fileConstruct.Destination) & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
                         {
-                            fileConstruct.Result = (int)FileError.FileIsHidden;
+                            fileConstruct.Result = FileError.FileIsHidden;
                             fileConstruct.Error = string.Format(R.ErrorFileIsHidden_f, fileConstruct.Destination);
                             Muffle(() => { throw new ActivityException(FileError.FileIsHidden, fileConstruct.Error); });
                         }
@@ -367,14 +367,14 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
 
                     string temppath = System.IO.Path.Combine(destination.FullName, file.Name);
                     var fileConstruct = new FileConstruct();
-                    fileConstruct.Result = (int)FileError.Ok;
+                    fileConstruct.Result = FileError.Ok;
                     fileConstruct.IsDirectory = false;
                     fileConstruct.Source = file.FullName;
                     fileConstruct.Destination = temppath;
 
                     CheckFileOptions(binder, fileConstruct);
 
-                    if (fileConstruct.Result == (int)FileError.Ok)
+                    if (fileConstruct.Result == FileError.Ok)
                     {
                         try
                         {
@@ -397,7 +397,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
             foreach (System.IO.DirectoryInfo subdir in dirs)
             {
                 var fileConstruct = new FileConstruct();
-                fileConstruct.Result = (int)FileError.Ok;
+                fileConstruct.Result = FileError.Ok;
                 fileConstruct.IsDirectory = true;
                 fileConstruct.Source = subdir.FullName;
                 fileConstruct.Destination = System.IO.Path.Combine(destination.FullName, subdir.Name);
@@ -405,7 +405,7 @@ namespace BelveNex.Plugins.Text.Runtime.Activities.Text
                 // Error check
                 CheckFolderOptions(binder.MergeIfFolderExist, fileConstruct);
 
-                if (fileConstruct.Result == (int)FileError.Ok)
+                if (fileConstruct.Result == FileError.Ok)
                 {
                     // CreateSubdirectory returns the existing folder if it is already there, so
                     // merging into an existing folder does not fail.
