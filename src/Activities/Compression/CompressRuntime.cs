@@ -85,36 +85,36 @@ namespace BelveNex.Plugins.File.Runtime.Activities.Compression
             Log(R.CompEnd);
         }
 
-        protected List<string> GetFileList(string inputPath, CompressBinder fileOptionsClass)
+        protected List<string> GetFileList(string inputPath, CompressBinder binder)
         {
             var result = new List<string>();
             try
             {
                 FilterConstruct filter = new FilterConstruct();
                 filter.Source = inputPath;
-                filter.SubFolder = fileOptionsClass.IncludeSubFolders;
-                filter.ExcludeMask = fileOptionsClass.ExcludeMask;
+                filter.SubFolder = binder.IncludeSubFolders;
+                filter.ExcludeMask = binder.ExcludeMask;
 
-                filter.RegularExpression = fileOptionsClass.ExcludeRegularExpression;
-                filter.IsOlder = fileOptionsClass.HasIfOlderThan;
+                filter.RegularExpression = binder.ExcludeRegularExpression;
+                filter.IsOlder = binder.HasIfOlderThan;
                 if (filter.IsOlder)
                 {
-                    filter.OlderDateTime = Convert.ToDateTime(fileOptionsClass.IfOlderThan.DateTimeExpression);
+                    filter.OlderDateTime = Convert.ToDateTime(binder.IfOlderThan.DateTimeExpression);
                 }
 
-                filter.IsNewer = fileOptionsClass.HasIfNewerThan;
+                filter.IsNewer = binder.HasIfNewerThan;
                 if (filter.IsNewer)
                 {
-                    filter.NewerDateTime = Convert.ToDateTime(fileOptionsClass.IfNewerThan.DateTimeExpression);
+                    filter.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
                 }
-                if (!string.IsNullOrEmpty(fileOptionsClass.AttributesBinder.AttributeFilter))
+                if (!string.IsNullOrEmpty(binder.AttributesBinder.AttributeFilter))
                 {
-                    filter.Readonly = (int)fileOptionsClass.AttributesBinder.ReadOnly;
-                    filter.Archive = (int)fileOptionsClass.AttributesBinder.Archive;
-                    filter.System = (int)fileOptionsClass.AttributesBinder.System;
-                    filter.Hidden = (int)fileOptionsClass.AttributesBinder.Hidden;
-                    filter.Compressed = (int)fileOptionsClass.AttributesBinder.Compression;
-                    filter.Encrypted = (int)fileOptionsClass.AttributesBinder.Encryption;
+                    filter.Readonly = (int)binder.AttributesBinder.ReadOnly;
+                    filter.Archive = (int)binder.AttributesBinder.Archive;
+                    filter.System = (int)binder.AttributesBinder.System;
+                    filter.Hidden = (int)binder.AttributesBinder.Hidden;
+                    filter.Compressed = (int)binder.AttributesBinder.Compression;
+                    filter.Encrypted = (int)binder.AttributesBinder.Encryption;
                 }
                 FileFilter fileFilter = new FileFilter { StopExecution = false };
                 result = fileFilter.GetFileList(filter);

@@ -72,7 +72,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.Compression
 
         }
 
-        protected List<String> GetFileList(string inputPath, DecompressBinder fileOptionsClass)
+        protected List<String> GetFileList(string inputPath, DecompressBinder binder)
         {
             List<String> retValue = new List<String>();
            
@@ -80,8 +80,8 @@ namespace BelveNex.Plugins.File.Runtime.Activities.Compression
             FileFilter fFilter = new FileFilter();
 
             filterConstruct.Source = inputPath;
-            filterConstruct.ExcludeMask = fileOptionsClass.ExcludeMask;
-            filterConstruct.RegularExpression = fileOptionsClass.ExcludeRegularExpression;
+            filterConstruct.ExcludeMask = binder.ExcludeMask;
+            filterConstruct.RegularExpression = binder.ExcludeRegularExpression;
 
 
             fFilter.StopExecution = false;

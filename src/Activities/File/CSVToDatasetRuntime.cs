@@ -159,15 +159,15 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         /// Same mapping as in the dataset-to-text step; any other value falls back to the custom
         /// delimiter text.
         /// </summary>
-        private void ConvertDelimiter(CSVDelimiters p, string customdelimit, out string delimiter)
+        private void ConvertDelimiter(CSVDelimiters delimiterType, string customdelimit, out string delimiter)
         {
-            if (p == CSVDelimiters.Comma)
+            if (delimiterType == CSVDelimiters.Comma)
                 delimiter = ",";
-            else if (p == CSVDelimiters.Semicolon)
+            else if (delimiterType == CSVDelimiters.Semicolon)
                 delimiter = ";";
-            else if (p == CSVDelimiters.Tab)
+            else if (delimiterType == CSVDelimiters.Tab)
                 delimiter = "\t";
-            else if (p == CSVDelimiters.Space)
+            else if (delimiterType == CSVDelimiters.Space)
                 delimiter = " ";
             else
             {

@@ -148,15 +148,15 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         /// Any value other than the four named ones uses the custom text as it is, so it can be
         /// longer than one character.
         /// </summary>
-        private void ConvertDelimiter(CSVDelimiters CSVDelimiters, string customdelimit, out string delimiter)
+        private void ConvertDelimiter(CSVDelimiters delimiterType, string customdelimit, out string delimiter)
         {
-            if (CSVDelimiters == CSVDelimiters.Comma)
+            if (delimiterType == CSVDelimiters.Comma)
                 delimiter = ",";
-            else if (CSVDelimiters == CSVDelimiters.Semicolon)
+            else if (delimiterType == CSVDelimiters.Semicolon)
                 delimiter = ";";
-            else if (CSVDelimiters == CSVDelimiters.Tab)
+            else if (delimiterType == CSVDelimiters.Tab)
                 delimiter = "\t";
-            else if (CSVDelimiters == CSVDelimiters.Space)
+            else if (delimiterType == CSVDelimiters.Space)
                 delimiter = " ";
             else 
             {

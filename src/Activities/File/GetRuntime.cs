@@ -471,48 +471,48 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
 
             try
             {
-                FilterConstruct constObj = new FilterConstruct();
-                constObj.Source = inputPath;
-                constObj.MatchCase = binder.MatchCase;
-                constObj.ExcludeMask = binder.ExcludeMask;
-                constObj.RegularExpression = binder.ExcludeRegularExpression;
-                constObj.IsOlder = binder.HasIfOlderThan;
-                if (constObj.IsOlder)
+                FilterConstruct filter = new FilterConstruct();
+                filter.Source = inputPath;
+                filter.MatchCase = binder.MatchCase;
+                filter.ExcludeMask = binder.ExcludeMask;
+                filter.RegularExpression = binder.ExcludeRegularExpression;
+                filter.IsOlder = binder.HasIfOlderThan;
+                if (filter.IsOlder)
                 {
                     // Convert.ToDateTime parses with the current culture; an unparseable
                     // expression throws FormatException, which the caller turns into a
                     // GeneralError.
-                    constObj.OlderDateTime = Convert.ToDateTime(binder.IfOlderThan.DateTimeExpression);
+                    filter.OlderDateTime = Convert.ToDateTime(binder.IfOlderThan.DateTimeExpression);
                 }
-                constObj.IsNewer = binder.HasIfNewerThan;
-                if (constObj.IsNewer)
+                filter.IsNewer = binder.HasIfNewerThan;
+                if (filter.IsNewer)
                 {
-                    constObj.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
+                    filter.NewerDateTime = Convert.ToDateTime(binder.IfNewerThan.DateTimeExpression);
                 }
-                constObj.SubFolder = binder.IncludeSubFolders;
+                filter.SubFolder = binder.IncludeSubFolders;
                 if (binder.InfoType == GetInfoType.FileandFolder)
-                    constObj.BothFileandFolder = true;
+                    filter.BothFileandFolder = true;
 
                 // Attribute flags are copied only when a filter string is set; otherwise the
                 // construct keeps its defaults and attributes do not narrow the result.
                 if (!String.IsNullOrEmpty(binder.AttributesBinder.AttributeFilter))
                 {
-                    constObj.Readonly = (int)binder.AttributesBinder.ReadOnly;
-                    constObj.Archive = (int)binder.AttributesBinder.Archive;
-                    constObj.System = (int)binder.AttributesBinder.System;
-                    constObj.Hidden = (int)binder.AttributesBinder.Hidden;
-                    constObj.Compressed = (int)binder.AttributesBinder.Compression;
-                    constObj.Encrypted = (int)binder.AttributesBinder.Encryption;
+                    filter.Readonly = (int)binder.AttributesBinder.ReadOnly;
+                    filter.Archive = (int)binder.AttributesBinder.Archive;
+                    filter.System = (int)binder.AttributesBinder.System;
+                    filter.Hidden = (int)binder.AttributesBinder.Hidden;
+                    filter.Compressed = (int)binder.AttributesBinder.Compression;
+                    filter.Encrypted = (int)binder.AttributesBinder.Encryption;
                 }
 
-                FileFilter nextFilter = new FileFilter();
+                FileFilter fileFilter = new FileFilter();
                 // StopExecution is cleared so the filter runs the full listing; aborts are checked
                 // while walking the returned list instead.
-                nextFilter.StopExecution = false;
+                fileFilter.StopExecution = false;
                 if (binder.InfoType == GetInfoType.Folder)
-                    outList = nextFilter.GetOnlyFoldersList(constObj);
+                    outList = fileFilter.GetOnlyFoldersList(filter);
                 else
-                    outList = nextFilter.GetFileList(constObj);
+                    outList = fileFilter.GetFileList(filter);
             }
             catch
             {

@@ -33,11 +33,11 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         private FilterConstruct FilterConstruct;
 
         /// <summary>
-        /// The watcher handlers run on thread-pool threads. They only raise WaitForFile, which the
+        /// The watcher handlers run on thread-pool threads. They only raise WaitEnded, which the
         /// polling loops in ExecuteStep read.
         /// </summary>
         private FileSystemWatcher _FileSystemWatcher;
-        private bool WaitForFile = false;
+        private bool WaitEnded = false;
         private string FileName = string.Empty;
         private WaitForFileBinder Binder;
         /// <summary>
@@ -47,14 +47,14 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         private List<string> fileList;
 
         /// <summary>
-        /// Resets the per-run state first, because the runtime object keeps FileName, WaitForFile
+        /// Resets the per-run state first, because the runtime object keeps FileName, WaitEnded
         /// and the matchers in fields, and a value left over from an earlier run would end the
         /// wait at once or filter the wrong names.
         /// </summary>
         protected override void ExecuteStep(ExecuteArgs args)
         {
             FileName = string.Empty;
-            WaitForFile = false;
+            WaitEnded = false;
             _IncludeMatcher = null;
             _ExcludeMatcher = null;
 
@@ -106,7 +106,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 _FileSystemWatcher.EnableRaisingEvents = true;
                 // Polls every 100 ms and pumps messages so an abort request is seen and the host
                 // stays responsive while the watcher events arrive on other threads.
-                while (this.WaitForFile == false)
+                while (this.WaitEnded == false)
                 {
                     if (IsTaskAborting)
                     {
@@ -289,7 +289,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     _FileSystemWatcher.Renamed += OnFileCreatedRenamed;
                     _FileSystemWatcher.Changed += OnFileChanged;
                     _FileSystemWatcher.EnableRaisingEvents = true;
-                    while (this.WaitForFile == false)
+                    while (this.WaitEnded == false)
                     {
                         if (IsTaskAborting)
                         {
@@ -402,7 +402,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     _FileSystemWatcher.Deleted += OnFileDeleted;
                     _FileSystemWatcher.Renamed += OnFileDeletedRenamed;
                     _FileSystemWatcher.EnableRaisingEvents = true;
-                    while (this.WaitForFile == false)
+                    while (this.WaitEnded == false)
                     {
                         if (IsTaskAborting)
                         {
@@ -450,7 +450,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                         // overwrite FileName once the loop has been released.
                         _FileSystemWatcher.EnableRaisingEvents = false;
                         FileName = e.FullPath;
-                        WaitForFile = true;
+                        WaitEnded = true;
                     }
                 }
             }
@@ -471,7 +471,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     {
                         _FileSystemWatcher.EnableRaisingEvents = false;
                         FileName = e.FullPath;
-                        WaitForFile = true;
+                        WaitEnded = true;
                     }
                 }
             }
@@ -492,7 +492,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                     {
                         _FileSystemWatcher.EnableRaisingEvents = false;
                         FileName = e.FullPath;
-                        WaitForFile = true;
+                        WaitEnded = true;
                     }
                 }
             }
@@ -517,7 +517,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     _FileSystemWatcher.EnableRaisingEvents = false;
                     FileName = e.FullPath;
-                    WaitForFile = true;
+                    WaitEnded = true;
                 }
             }
         }
@@ -534,7 +534,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
                 {
                     _FileSystemWatcher.EnableRaisingEvents = false;
                     FileName = e.OldFullPath;
-                    WaitForFile = true;
+                    WaitEnded = true;
                 }
             }
         }
