@@ -290,8 +290,7 @@ namespace BelveNex.Plugins.File.Runtime.Activities.File
         {
             if (!mergeIfFolderExist)
             {
-                var exist = Directory.Exists(fileConstruct.Destination);
-                if (exist)
+                if (Directory.Exists(fileConstruct.Destination))
                 {
                     fileConstruct.Result = FileError.FolderAlreadyExist;
                     fileConstruct.Error = string.Format(R.ErrorFolderAlreadyExist_f, fileConstruct.Destination);
